@@ -203,7 +203,7 @@ namespace PelvoNia.BloggerDotCore {
             return Task.FromResult<IEnumerable<FileModel>>(fileModelList);
         }
 
-        public string FileType(string FileName) {
+        public static string FileType(string FileName) {
             string fileType = string.Empty;
             string extension = Path.GetExtension(FileName);
             switch (extension) {

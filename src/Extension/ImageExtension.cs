@@ -201,7 +201,7 @@ namespace PelvoNia.Extension
         /// <summary>
         /// Blocks on a task that has already finished, so no waiting actually happens.
         /// </summary>
-        public static MemoryStream CreateImageText(string Text, int Width, int Height, System.Drawing.FontFamily family, System.Drawing.Color color, System.Drawing.FontStyle style, System.Drawing.PointF point, float TextFontSize, string FullPath = null)
+        public static MemoryStream CreateImageText(this string Text, int Width, int Height, System.Drawing.FontFamily family, System.Drawing.Color color, System.Drawing.FontStyle style, System.Drawing.PointF point, float TextFontSize, string FullPath = null)
         {
             return CreateImageTextAsync(Text, Width, Height, family, color, style, point, TextFontSize, FullPath).Result;
         }
@@ -273,7 +273,7 @@ namespace PelvoNia.Extension
         {
             CreateImageWithWaterMarkAsync(Text, ImageToAddWaterMark, SaveFilePath, Width, Height, TextFontSize, family, color, style, point).Wait();
         }
-        public static void CreateImageWithWaterMark(string Text, MemoryStream ms, string SaveFilePath, int Width, int Height, float TextFontSize, System.Drawing.FontFamily family, System.Drawing.Color color, System.Drawing.FontStyle style, System.Drawing.PointF point)
+        public static void CreateImageWithWaterMark(this string Text, MemoryStream ms, string SaveFilePath, int Width, int Height, float TextFontSize, System.Drawing.FontFamily family, System.Drawing.Color color, System.Drawing.FontStyle style, System.Drawing.PointF point)
         {
             CreateImageWithWaterMarkAsync(Text, ms, SaveFilePath, Width, Height, TextFontSize, family, color, style, point).Wait();
         }
