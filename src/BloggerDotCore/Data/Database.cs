@@ -22,5 +22,7 @@ namespace PelvoNia.BloggerDotCore.Data
         public DbSet<Comment> Comment { get; set; }
         public DbSet<Subscriber> Subscriber { get; set; }
         public DbSet<Mail> Mails { get; set; }
+        public DbSet<PostStats> PostStats { get; set; }
+        public DbSet<PageStats> PageStats { get; set; }
     }
 }

@@ -719,11 +719,11 @@ namespace PelvoNia.BloggerDotCore.Service
                 pageNumber--;
                 pageNumber *= totalCount;
                 IEnumerable<Label> Result = Label.Take(pageNumber);
-                // Same offset as NextPost, but this keeps Ids up to and including that boundary,
-                // which means the earliest rows come first rather than the page just before.
+                // Same offset as NextPost, but this keeps the last rows up to and including that
+                // boundary, which is the page just before it.
                 int Id = Result.LastOrDefault().Id;
 
-                Label = Label.AsEnumerable().Where(x => x.Id <= Id && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp)).Take(totalCount);
+                Label = Label.AsEnumerable().Where(x => x.Id <= Id && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp)).TakeLast(totalCount);
             }
 
             return Task.FromResult(Label);
