@@ -237,7 +237,7 @@ namespace PelvoNia.BloggerDotCore.Service
             {
                 using (var FileDataStream = CopyToMemoryStream(ArchieveFile))
                 {
-                    string FilePath = CombineInFolder(TemplateFolder, ArchieveFile);
+                    string FilePath = CombineInFolder(TemplateFolder, Info.Name);
 
                     if (!File.Exists(FilePath))
                     {
@@ -294,14 +294,14 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             ValueNotNull(folderName);
 
-            string FolderPath = CombineInFolder(TemplateFolder, folderName);
-            if (Directory.Exists(FolderPath))
+            string FolderPath = CombineInFolder(TemplateFolder, folderName + ".zip");
+            if (File.Exists(FolderPath))
             {
-                Directory.Delete(FolderPath);
+                File.Delete(FolderPath);
             }
             else
             {
-                throw new DirectoryNotFoundException();
+                throw new FileNotFoundException();
             }
             return Task.CompletedTask;
         }
@@ -424,10 +424,7 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             using (ZipArchive zip = new ZipArchive(sourceStream, ZipArchiveMode.Read))
             {
-                foreach (ZipArchiveEntry entry in zip.Entries)
-                {
-                    entry.ExtractToFile(destinationFolder, true);
-                }
+                zip.ExtractToDirectory(destinationFolder, true);
             }
 
             return Task.CompletedTask;
