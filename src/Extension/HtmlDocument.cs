@@ -355,9 +355,9 @@ namespace PelvoNia.Extension
                 var parent = Document.DocumentNode;
                 if (result != null)
                 {
-                    // Removal runs against the document root. The return value is the root's
-                    // OuterHtml, or an empty string when nothing matched.
-                    Content = RemoveContent(parent, result.OuterHtml);
+                    // The match is cut out of the root's OuterHtml, and that text is returned;
+                    // it is an empty string when nothing matched.
+                    Content = parent.OuterHtml.Replace(result.OuterHtml, string.Empty);
                 }
             }
             return Content;
@@ -750,7 +750,7 @@ namespace PelvoNia.Extension
             {
                 foreach (var item in attributes)
                 {
-                    foreach (var att in item.Attributes.Where(x => x.Name.Equals("src") || x.Name.Equals("href") || x.Name.Equals("controls")))
+                    foreach (var att in item.Attributes.Where(x => (x.Name.Equals("src") || x.Name.Equals("href") || x.Name.Equals("controls")) && x.Value != ""))
                     {
                         switch (htmlUrlType)
                         {

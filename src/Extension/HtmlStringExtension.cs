@@ -244,9 +244,10 @@ namespace PelvoNia.Extension
                             // '=', so a query string such as "a.png?x=1" becomes "a.png?x". A bare
                             // "src=" token throws IndexOutOfRange.
                             var XUrl = item.Split('=');
-                            // Only double quotes are trimmed here. Single quotes are removed
-                            // afterwards, including any inside the address itself.
-                            Url.Append(XUrl[1].Trim('\"'));
+                            // The tag's closing '>' (or '/>') is cut, then double quotes are
+                            // trimmed. Single quotes are removed afterwards, including any inside
+                            // the address itself.
+                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
                         }
                     }
                 }
@@ -347,7 +348,7 @@ namespace PelvoNia.Extension
                         if (item.ToLower().StartsWith("src="))
                         {
                             var XUrl = item.Split('=');
-                            Url.Append(XUrl[1].Trim('\"'));
+                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
                         }
                     }
                 }
@@ -447,7 +448,7 @@ namespace PelvoNia.Extension
                         if (item.ToLower().StartsWith("src="))
                         {
                             var XUrl = item.Split('=');
-                            Url.Append(XUrl[1].Trim('\"'));
+                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
                         }
                     }
                 }
