@@ -1,8 +1,23 @@
 #!/usr/bin/env bash
-# Builds the library and runs its tests: installs what the tests need from Debian, then dotnet test.
+# Builds the library and runs its tests: installs what the tests need from Debian, starts the stand-ins
+# and servers on 127.0.0.1, runs dotnet test, and stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
 apt-get install -y -qq libgdiplus >/dev/null
+
+run=$(mktemp -d)
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null || true; rm -rf "$run"' EXIT
+wait_port() { for _ in $(seq 1 120); do (echo >/dev/tcp/127.0.0.1/"$1") 2>/dev/null && return 0; sleep 0.5; done; echo "port $1 did not open" >&2; return 1; }
+
+# stubs/WebServices: the IP lookup and Graph API stand-in
+export PELVONIA_USER_TOKEN="user-$RANDOM$RANDOM"
+export PELVONIA_WEB_SERVICES=http://127.0.0.1:5380
+dotnet build stubs/WebServices -nologo -v q >/dev/null
+dotnet stubs/WebServices/bin/Debug/net10.0/WebServices.dll --urls "$PELVONIA_WEB_SERVICES" --UserToken "$PELVONIA_USER_TOKEN" >"$run/webservices.log" 2>&1 &
+pids+=($!)
+wait_port 5380
+
 dotnet test tests --nologo

@@ -32,6 +32,11 @@ namespace PelvoNia.BloggerDotCore.Service
         internal const string CacheKey = "_LabelEntry";
 
         /// <summary>
+        /// The Graph API address that the Facebook page calls go to.
+        /// </summary>
+        public static string GraphUrl = "https://graph.facebook.com";
+
+        /// <summary>
         /// Gets or sets the on publish.
         /// </summary>
         /// <value>The on publish.</value>
@@ -329,7 +334,7 @@ namespace PelvoNia.BloggerDotCore.Service
             HttpClient Client = new HttpClient();
 
             // The user token is placed in the query string without escaping.
-            string Url = $"https://graph.facebook.com/{PageId}?fields=access_token&access_token={UserToken}";
+            string Url = $"{GraphUrl}/{PageId}?fields=access_token&access_token={UserToken}";
 
             var response = await Client.GetAsync(Url);
 
@@ -358,7 +363,7 @@ namespace PelvoNia.BloggerDotCore.Service
 
             // Message and Url are inserted without URL encoding, so characters such as '&' or '#'
             // split or cut off the query.
-            string FacebookUrl = $"https://graph.facebook.com/{PageId}/feed?message={Message}&link={Url}&access_token={AccessToken}";
+            string FacebookUrl = $"{GraphUrl}/{PageId}/feed?message={Message}&link={Url}&access_token={AccessToken}";
 
             HttpResponseMessage response = Client.PostAsync($"{FacebookUrl}", new StringContent("")).Result;
 

@@ -1,0 +1,36 @@
+using System;
+using PelvoNia.BloggerDotCore.Service;
+using Xunit;
+
+namespace PelvoNia.Tests
+{
+    /// <summary>
+    /// Runs against stubs/WebServices, which tests/run.sh starts at PELVONIA_WEB_SERVICES with the user token PELVONIA_USER_TOKEN.
+    /// </summary>
+    public class WebServiceTests
+    {
+        private static readonly string Address = Environment.GetEnvironmentVariable("PELVONIA_WEB_SERVICES") ?? throw new InvalidOperationException("PELVONIA_WEB_SERVICES is not set: run tests/run.sh");
+        private static readonly string UserToken = Environment.GetEnvironmentVariable("PELVONIA_USER_TOKEN");
+
+        [Fact]
+        public void StatisticsGivesTheCallersAddress()
+        {
+            StatisticsService.Url = Address + "/json";
+            Assert.Equal("127.0.0.1", StatisticsService.GetStatistics().IpAddress);
+        }
+
+        [Fact]
+        public void PostIsPublishedToAFacebookPage()
+        {
+            using var blog = new Blog();
+            PostService.GraphUrl = Address;
+            var posts = new PostService(blog.Configuration);
+            var published = posts.PublishToFacebookPage("1234", UserToken, "New post", "http://blog.test/post/1");
+            Assert.True(published.IsCompletedSuccessfully);
+
+            var refused = posts.PublishToFacebookPage("1234", "wrong-token", "New post", "http://blog.test/post/1");
+            Assert.True(refused.IsFaulted);
+            Assert.Contains("Invalid OAuth access token", refused.Exception.InnerException.Message);
+        }
+    }
+}
