@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
-apt-get install -y -qq libgdiplus >/dev/null
+apt-get install -y -qq libgdiplus dovecot-imapd dovecot-lmtpd opensmtpd >/dev/null
 
 run=$(mktemp -d)
 pids=()
@@ -19,5 +19,15 @@ dotnet build stubs/WebServices -nologo -v q >/dev/null
 dotnet stubs/WebServices/bin/Debug/net10.0/WebServices.dll --urls "$PELVONIA_WEB_SERVICES" --UserToken "$PELVONIA_USER_TOKEN" >"$run/webservices.log" 2>&1 &
 pids+=($!)
 wait_port 5380
+
+# Dovecot (IMAP, LMTP) and OpenSMTPD (SMTP, delivering into Dovecot over LMTP), from tests/mail
+export PELVONIA_SMTP_PORT=2525 PELVONIA_IMAP_PORT=2143
+chmod 755 "$run" && mkdir -p "$run/mail" && chown mail:mail "$run/mail" && cp tests/mail/users "$run/users"
+for conf in dovecot.conf smtpd.conf; do
+  sed -e "s|RUN|$run|g; s|IMAP_PORT|$PELVONIA_IMAP_PORT|; s|LMTP_PORT|2424|; s|SMTP_PORT|$PELVONIA_SMTP_PORT|" "tests/mail/$conf" >"$run/$conf"
+done
+dovecot -F -c "$run/dovecot.conf" & pids+=($!)
+smtpd -d -f "$run/smtpd.conf" >"$run/smtpd.log" 2>&1 & pids+=($!)
+wait_port "$PELVONIA_IMAP_PORT"; wait_port "$PELVONIA_SMTP_PORT"
 
 dotnet test tests --nologo

@@ -239,8 +239,8 @@ namespace PelvoNia.BloggerDotCore.Service
             ValidateNullObject(message);
             Email email = new Email();
 
-            // A comma-separated To sends one message per address; entries are not trimmed, so
-            // "a@x, b@y" sends to " b@y" with a leading space.
+            // A comma-separated To sends one message per address; each entry is trimmed, so
+            // "a@x, b@y" sends to "b@y".
             if (message.To.Contains(","))
             {
                 var emails = message.To.Split(',');
@@ -248,7 +248,7 @@ namespace PelvoNia.BloggerDotCore.Service
                 {
                     // One Email instance is reused and overwritten for every recipient, so each
                     // send must finish (Wait) before the next address is written.
-                    email.To = emailAdd;
+                    email.To = emailAdd.Trim();
                     email.IsBodyHtml = true;
                     email.Subject = message.Subject;
                     email.ToName = message.ToName;
