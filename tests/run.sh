@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
-apt-get install -y -qq libgdiplus dovecot-imapd dovecot-lmtpd opensmtpd >/dev/null
+apt-get install -y -qq libgdiplus dovecot-imapd dovecot-lmtpd opensmtpd mariadb-server >/dev/null
 
 run=$(mktemp -d)
 pids=()
@@ -29,5 +29,16 @@ done
 dovecot -F -c "$run/dovecot.conf" & pids+=($!)
 smtpd -d -f "$run/smtpd.conf" >"$run/smtpd.log" 2>&1 & pids+=($!)
 wait_port "$PELVONIA_IMAP_PORT"; wait_port "$PELVONIA_SMTP_PORT"
+
+# MariaDB, and stubs/SqlServer: the stand-in SQL Server that hands the table store's statements to it
+mkdir -p "$run/mysql" && chown mysql:mysql "$run/mysql"
+mariadb-install-db --user=mysql --datadir="$run/mysql/data" --auth-root-authentication-method=socket >"$run/mariadb-install.log" 2>&1
+mariadbd --user=mysql --datadir="$run/mysql/data" --socket="$run/mysql/mysqld.sock" --port=3307 --bind-address=127.0.0.1 >"$run/mariadb.log" 2>&1 & pids+=($!)
+wait_port 3307
+mariadb --socket="$run/mysql/mysqld.sock" -e "CREATE USER 'pelvonia'@'localhost' IDENTIFIED BY 'Pelvonia#1'; GRANT ALL PRIVILEGES ON *.* TO 'pelvonia'@'localhost';"
+dotnet build stubs/SqlServer -nologo -v q >/dev/null
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "Server=127.0.0.1;Port=3307" >"$run/sqlserver.log" 2>&1 & pids+=($!)
+wait_port 14330
+export PELVONIA_SQLSERVER="Server=127.0.0.1,14330;User Id=pelvonia;Password=Pelvonia#1;Encrypt=False;MultipleActiveResultSets=True"
 
 dotnet test tests --nologo

@@ -106,9 +106,8 @@ namespace PelvoNia.EntityFramework
                 {
                     Command.Connection = Connection;
                     Command.CommandText = query;
-                    // Parameters are added to the shared Command; because Parameters is never
-                    // cleared, names left over from an earlier call on this instance stay
-                    // attached.
+                    // Parameters go on the shared Command; SetParameterToCommand clears the ones
+                    // left over from an earlier call on this instance first.
                     SetParameterToCommand(value,ref Command,DbOperation.SecurityUtilities);
                     Command.ExecuteNonQuery();
                 }
@@ -125,6 +124,7 @@ namespace PelvoNia.EntityFramework
         }
 
         private void SetParameterToCommand(object value,ref SqlCommand sqlCommand,SecurityUtilities securityUtilities) {
+            sqlCommand.Parameters.Clear();
             var valuesType = value.GetType();
             var properties = valuesType.GetProperties();
 
@@ -331,15 +331,14 @@ namespace PelvoNia.EntityFramework
                     SetParameterToCommand(queryCondition, ref Command,dbsecurity);
                     var classBuilder = new ClassBuilder(tableName);
                     SqlDataReader reader = Command.ExecuteReader();
-                    // dataSets is created once outside the row loop, so every row object is also
-                    // built from the columns of all earlier rows.
-                    List<DataSet> dataSets = new List<DataSet>();
                     List<object> objects = new List<object>();
                     using (reader)
                     {
                         while (reader.Read())
                         {
                             var fieldCount = reader.FieldCount;
+                            // Each row object is built from its own columns only.
+                            List<DataSet> dataSets = new List<DataSet>();
                            
 
                             for (int index = 0; index < fieldCount; index++)
@@ -381,22 +380,21 @@ namespace PelvoNia.EntityFramework
 
                                     dataSets.Add(d_Set);
                                 }
-
-                                // This runs once per column rather than once per row, so the
-                                // foreign row is fetched and added fieldCount times for each
-                                // record.
-                                object foreignKeyObject=ForeignKeyObject(tableName,reader, Connection, out string foreignTableName);
-                                if (foreignKeyObject!=null) 
-                                {
-                                    var d_Set = new DataSet()
-                                    {
-                                        Name = foreignTableName,
-                                        Type = typeof(object),
-                                        Value = foreignKeyObject,
-                                    };
-                                    dataSets.Add(d_Set);
-                                }    
                             }
+
+                            // This runs once per row, after its columns, so the foreign row is
+                            // fetched and added once for each record.
+                            object foreignKeyObject=ForeignKeyObject(tableName,reader, Connection, out string foreignTableName);
+                            if (foreignKeyObject!=null) 
+                            {
+                                var d_Set = new DataSet()
+                                {
+                                    Name = foreignTableName,
+                                    Type = typeof(object),
+                                    Value = foreignKeyObject,
+                                };
+                                dataSets.Add(d_Set);
+                            }    
                             var data_record = classBuilder.CreateObjectWithPropertyValue(dataSets);
                             objects.Add(data_record);
                         }
@@ -433,12 +431,12 @@ namespace PelvoNia.EntityFramework
                 var dbsecurity= new DbOperation().SecurityUtilities;
                 var classBuilder = new ClassBuilder(tableName);
                 SqlDataReader reader = Command.ExecuteReader();
-                List<DataSet> dataSets = new List<DataSet>();
                 using (reader)
                 {
                     while(reader.Read())
                         {
                             var fieldCount = reader.FieldCount;
+                            List<DataSet> dataSets = new List<DataSet>();
                             for (int index = 0; index < fieldCount; index++)
                             {
 
@@ -476,17 +474,17 @@ namespace PelvoNia.EntityFramework
                                 };
                                 dataSets.Add(d_Set);
                                 }
-                                object foreignKeyObject = ForeignKeyObject(tableName, reader, Connection, out string foreignTableName);
-                                if (foreignKeyObject != null)
+                            }
+                            object foreignKeyObject = ForeignKeyObject(tableName, reader, Connection, out string foreignTableName);
+                            if (foreignKeyObject != null)
+                            {
+                                var d_Set = new DataSet()
                                 {
-                                    var d_Set = new DataSet()
-                                    {
-                                        Name = foreignTableName,
-                                        Type = typeof(object),
-                                        Value = foreignKeyObject,
-                                    };
-                                    dataSets.Add(d_Set);
-                                }
+                                    Name = foreignTableName,
+                                    Type = typeof(object),
+                                    Value = foreignKeyObject,
+                                };
+                                dataSets.Add(d_Set);
                             }
 
                         var data_record = classBuilder.CreateObjectWithPropertyValue(dataSets);
