@@ -41,4 +41,5 @@ dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 "Server=127.0.0.1;P
 wait_port 14330
 export PELVONIA_SQLSERVER="Server=127.0.0.1,14330;User Id=pelvonia;Password=Pelvonia#1;Encrypt=False;MultipleActiveResultSets=True"
 
-dotnet test tests --nologo
+dotnet test tests --nologo | tee "$run/test.log"
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+).*/\2 passed, \1 failed/p' "$run/test.log" | tail -1
