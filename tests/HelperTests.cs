@@ -26,6 +26,8 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "div", "p" }, doc.GetChildrenTagNameBySelf("div"));
             doc.ReplaceContentById("main", "<b>Hi</b>");
             doc.AppendContentById("main", "<i>there</i>");
+            doc.AppendContentById("main", null);
+            doc.ReplaceContentById("main", null);
             Assert.Contains("<div id=\"main\" class=\"box\"><b>Hi</b><i>there</i></div>", doc.HtmlString);
             doc.ReplaceContentByAttribute("data-slot", "filled");
             Assert.Contains("<span data-slot=\"1\">filled</span>", doc.HtmlString);
@@ -51,7 +53,9 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "/site.css" }, doc.GetAllUrls(HtmlUrlType.Css));
             Assert.Equal(new[] { "/icon.ico" }, doc.GetAllUrls(HtmlUrlType.Link));
             Assert.Equal(new[] { "/app.js" }, doc.GetAllUrls(HtmlUrlType.Javascript));
-            Assert.Contains("/about", doc.GetAllUrls(HtmlUrlType.Anchor));
+            Assert.Equal(new[] { "/about" }, doc.GetAllUrls(HtmlUrlType.Anchor));
+            var linked = HtmlDocument.CreateFromHtmlContent("<a href=\"/posts/1\"><img src=\"/img/thumb1.jpg\"></a><img src=\"/img/plain.png\">", false);
+            Assert.Equal(new[] { "/img/thumb1.jpg", "/img/plain.png" }, linked.GetAllUrls(HtmlUrlType.Image));
             Assert.Equal(7, doc.GetAllUrls().Count());
 
             doc.RemoveById("main");
@@ -88,6 +92,7 @@ namespace PelvoNia.Tests
             const string html = "<p>Hi <b>there</b></p><img src=\"/a.png\" alt=x><video src='/v.mp4'></video><audio src=\"/s.mp3\"></audio><script src=\"http://cdn.test/x.js\"></script>";
             Assert.Equal("\nHi \nthere\n\n", "<p>Hi <b>there</b></p>".GetHtmlText());
             Assert.Equal("plain", "plain".GetHtmlText());
+            Assert.Equal("Intro \nbold\n and the rest", "Intro <b>bold</b> and the rest".GetHtmlText());
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "<p>From file</p>");
             Assert.Equal("\nFrom file\n", file.GetHtmlTextFromFile());
@@ -97,6 +102,8 @@ namespace PelvoNia.Tests
             Assert.False("<p>x</p>".IsImageSyntax() || "<p>x</p>".IsVideoSyntax() || "<p>x</p>".IsAudioSyntax());
             Assert.Equal("<img src=\"/a.png\" alt=x>", html.ExtractImageUrlHtml().Single());
             Assert.Equal("/a.png", html.ExtractImageUrl());
+            Assert.Equal("/up/beach.jpg", "<p><img alt=\"Beach\" src=\"/up/beach.jpg\">A sunny day</p>".ExtractImageUrl());
+            Assert.Equal("/up/beach.jpg?w=200", "<img src=\"/up/beach.jpg?w=200\">".ExtractImageUrl());
             Assert.Equal("none", "<p>x</p>".ExtractImageUrl("none"));
             Assert.Equal("/v.mp4", html.ExtractVideoUrl());
             Assert.Equal("/s.mp3", html.ExtractAudioUrl());
@@ -104,6 +111,7 @@ namespace PelvoNia.Tests
             Assert.Single(html.ExtractAudioUrlHtml());
             Assert.Equal(new[] { "image", "video" }, html.ExtractImageAndVideoUrls().Select(x => x.FileType));
             Assert.Equal(new[] { "http://cdn.test/x.js" }, html.ExtractUrl());
+            Assert.Equal(new[] { "https://cdn.test/a.png" }, "<img src=\"https://cdn.test/a.png\" alt='pic'>".ExtractUrl());
             Assert.Equal("  <p>Body</p>\n\n", "<html><body class=\"x\">\r\n  <p>Body</p>\r\n</body></html>".ExtractHtmlBodyContent());
 
             Assert.Equal("a-b c", "a+-b c$".RemoveSymbol().Replace("+", ""));
@@ -153,13 +161,14 @@ namespace PelvoNia.Tests
         public void SecurityUtilitiesRoundTrips()
         {
             var security = new SecurityUtilities("pass", "sign");
-            Assert.Equal("secret text", security.Decrypt(security.Encrypt("secret text")));
+            Assert.Equal("Zoë's café — naïve ✓", security.Decrypt(security.Encrypt("Zoë's café — naïve ✓")));
             Assert.NotEqual("secret text", new SecurityUtilities("other", "sign").Decrypt(security.Encrypt("secret text")));
             var post = security.DecryptObject<Post>(security.EncryptObject(new Post { PostId = "p1", Title = "T" }));
             Assert.Equal(("p1", "T"), (post.PostId, post.Title));
             var hex = security.ConvertToHex(42);
             Assert.Matches("^[0-9A-F]+$", hex);
             Assert.Equal("42", security.ConvertFromHex(hex));
+            Assert.Equal("José", security.ConvertFromHex(security.ConvertToHex("José")));
             Assert.Equal(32, Convert.FromBase64String(SecurityUtilities.HashValue(post)).Length);
         }
     }

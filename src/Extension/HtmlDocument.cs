@@ -99,7 +99,7 @@ namespace PelvoNia.Extension
         /// <summary>
         /// Parses Content inside a throwaway "temp" element in its own document, so the fragment
         /// can be split into child nodes. Those nodes then become the new children of htmlNode. A
-        /// null Content returns an empty string and leaves htmlNode untouched.
+        /// null Content leaves htmlNode untouched and returns its markup as it is.
         /// </summary>
         private string ChangeContent(HtmlAgilityPack.HtmlNode htmlNode, string Content)
         {
@@ -115,7 +115,7 @@ namespace PelvoNia.Extension
                 }
                 return htmlNode.OuterHtml;
             }
-            return string.Empty;
+            return htmlNode.OuterHtml;
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace PelvoNia.Extension
                 }
                 return htmlNode.OuterHtml;
             }
-            return string.Empty;
+            return htmlNode.OuterHtml;
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace PelvoNia.Extension
 
         /// <summary>
         /// A null htmlUrlType returns every src, href and controls value. Any other type filters by
-        /// the element's markup or by the value's file extension. Values come from the current
+        /// the element's tag or markup or by the value's file extension. Values come from the current
         /// tree, which is not reparsed from HtmlContent here.
         /// </summary>
         public IEnumerable<string> GetAllUrls(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
@@ -755,9 +755,7 @@ namespace PelvoNia.Extension
                         switch (htmlUrlType)
                         {
                             case HtmlUrlType.Image:
-                                // The element's whole OuterHtml is searched, so a parent whose
-                                // inner markup contains an img also qualifies.
-                                if (item.OuterHtml.Contains("<img"))
+                                if (item.Name == "img")
                                 {
                                     linksList.Add(att.Value);
                                 }
@@ -810,9 +808,7 @@ namespace PelvoNia.Extension
                                 break;
 
                             case HtmlUrlType.Anchor:
-                                // "<a" also matches the start of other tags such as <abbr> or
-                                // <area>, and the check covers the element's inner markup too.
-                                if (item.OuterHtml.Contains("<a"))
+                                if (item.Name == "a")
                                 {
                                     linksList.Add(att.Value);
                                 }

@@ -42,8 +42,8 @@ namespace PelvoNia.Extension
         }
         /// <summary>
         /// Keeps only text outside angle brackets by counting nesting depth. A segment is flushed
-        /// only when a '&lt;' arrives at depth 0, so text after the last tag is never added to the
-        /// result. A stray '&gt;' drives the depth negative, and text stays hidden until the count
+        /// when a '&lt;' arrives at depth 0, and the text after the last tag is added at the end.
+        /// A stray '&gt;' drives the depth negative, and text stays hidden until the count
         /// returns to 0.
         /// </summary>
         public static string GetHtmlText(this string Text)
@@ -84,6 +84,7 @@ namespace PelvoNia.Extension
                             }
                         }
                     }
+                    results.Append(builder.ToString());
                 }
                 else
                 {
@@ -144,6 +145,7 @@ namespace PelvoNia.Extension
                             }
                         }
                     }
+                    results.Append(builder.ToString());
                 }
                 else
                 {
@@ -240,20 +242,27 @@ namespace PelvoNia.Extension
                     {
                         if (item.ToLower().StartsWith("src="))
                         {
-                            // Splitting on '=' keeps only the text between the first and second
-                            // '=', so a query string such as "a.png?x=1" becomes "a.png?x". A bare
-                            // "src=" token throws IndexOutOfRange.
-                            var XUrl = item.Split('=');
-                            // The tag's closing '>' (or '/>') is cut, then double quotes are
-                            // trimmed. Single quotes are removed afterwards, including any inside
-                            // the address itself.
-                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
+                            // Single quotes are removed afterwards, including any inside the
+                            // address itself.
+                            Url.Append(SrcValue(item));
                         }
                     }
                 }
             }
             Url.Replace("'", "");
             return Url.ToString();
+        }
+        /// <summary>
+        /// The value of a "src=" token: the text between its quotes, or, unquoted, up to the tag's end.
+        /// </summary>
+        static string SrcValue(string Token)
+        {
+            var Value = Token.Substring(4);
+            if (Value.StartsWith("\"") || Value.StartsWith("'"))
+            {
+                return Value.Substring(1).Split(Value[0])[0];
+            }
+            return Value.Split('>')[0].TrimEnd('/');
         }
         /// <summary>
         /// Any empty result, whether from no tag or no src, falls back to ReturnImageIfNull, which
@@ -347,8 +356,7 @@ namespace PelvoNia.Extension
                     {
                         if (item.ToLower().StartsWith("src="))
                         {
-                            var XUrl = item.Split('=');
-                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
+                            Url.Append(SrcValue(item));
                         }
                     }
                 }
@@ -447,8 +455,7 @@ namespace PelvoNia.Extension
                     {
                         if (item.ToLower().StartsWith("src="))
                         {
-                            var XUrl = item.Split('=');
-                            Url.Append(XUrl[1].TrimEnd('/', '>').Trim('\"'));
+                            Url.Append(SrcValue(item));
                         }
                     }
                 }
@@ -545,14 +552,9 @@ namespace PelvoNia.Extension
                         if (Start != -1)
                         {
                             var _URLS = item.Substring(Start);
-                            // A single-quote terminator takes precedence even when a double quote
-                            // comes first. If neither is found, End is -1 and Substring throws.
-                            int End = _URLS.IndexOf("'");
-                            int End1 = _URLS.IndexOf("\"");
-                            if (End == -1 && End1 != -1)
-                            {
-                                End = End1;
-                            }
+                            // The address ends at the first quote. If none is found, End is -1
+                            // and Substring throws.
+                            int End = _URLS.IndexOfAny(new char[] { '\'', '\"' });
                             // End is measured within _URLS, which starts at Start, so it serves as
                             // a length here.
                             Result.Add(item.Substring(Start, End));

@@ -58,7 +58,7 @@ namespace PelvoNia.Extension
         {
             using (TripleDES instance = TripleDES.Create())
             {
-                byte[] bytes = Encoding.ASCII.GetBytes(content);
+                byte[] bytes = Encoding.UTF8.GetBytes(content);
                 instance.Key = GenerateKey(Key, 16);
                 instance.IV = GenerateKey(IV, 8);
                 ICryptoTransform transform = instance.CreateEncryptor();
