@@ -62,7 +62,14 @@ namespace PelvoNia.Tests
             db.Delete("People", "{\"Name\":\"Bob\",\"Operator1\":\"=\"}").Wait();
             Assert.Equal("Ann", (string)JArray.Parse(db.Get("People").Result).Single()["Name"]);
 
+            db.Add("Books", "{\"Title\":\"Gravity's Rainbow & Café\",\"Pages\":776}").Wait();
+            var book = JArray.Parse(db.Get("Books").Result).Single();
+            Assert.Equal(("Gravity's Rainbow & Café", 776), ((string)book["Title"], (int)book["Pages"]));
+            dynamic found = db.GetObject("Books", "{\"Title\":\"Gravity's Rainbow & Café\",\"Operator1\":\"=\"}").Result.Single();
+            Assert.Equal(776, found.Pages);
+
             db.Drop("People").Wait();
+            db.Drop("Books").Wait();
             Assert.Equal(0L, Scalar("people_rows", "SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'people_rows'"));
         }
 
@@ -98,7 +105,7 @@ namespace PelvoNia.Tests
         public void ForeignRowIsReadWithItsRow()
         {
             var db = Fresh("people_foreign");
-            db.Add("Dept", "{\"Title\":\"Sales\"}").Wait();
+            db.Add("Dept", "{\"Title\":\"Sales\",\"Floor\":3}").Wait();
             dynamic dept = db.GetObject("Dept").Result.Single();
             db.Add("Emp", $"{{\"Name\":\"Cid\",\"ForeignTable\":\"Dept\",\"ForeignKeyID\":\"{dept.ID}\"}}").Wait();
             NextSecond();
@@ -106,7 +113,7 @@ namespace PelvoNia.Tests
 
             var employees = JArray.Parse(db.Get("Emp").Result);
             Assert.Equal(new[] { "Cid", "Dee" }, employees.Select(x => (string)x["Name"]));
-            Assert.All(employees, x => Assert.Equal("Sales", (string)x["Dept"]["Title"]));
+            Assert.All(employees, x => Assert.Equal(("Sales", 3), ((string)x["Dept"]["Title"], (int)x["Dept"]["Floor"])));
             Assert.All(db.GetObject("Emp").Result, x => Assert.Equal(new[] { "ID", "Name", "DeptID", "Dept" }, x.GetType().GetProperties().Select(p => p.Name)));
             dynamic dee = db.GetObject("Emp", "{\"Name\":\"Dee\",\"Operator1\":\"=\"}").Result.Single();
             Assert.Equal("Sales", dee.Dept.Title);
@@ -161,6 +168,7 @@ namespace PelvoNia.Tests
             Assert.Equal("{\"Name\":\"Ann\",\"Age\":\"30\"}", Json("add Name=@1, Age=@2 into People", "Ann", "30"));
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"=\",\"Age\":\"31\"}", Json("modify Age=@1 from People where Name=@2", "31", "Ann"));
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"=\",\"Condition\":\"and\",\"Operator2\":\">\",\"Age\":\"20\"}", Json("delete from People where Name=@1 and Age>@2", "Ann", "20"));
+            Assert.Equal("{\"Title\":\"Heat\",\"Operator1\":\"=\"}", Json("delete from Films where Title=@1", "Heat"));
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"!=\"}", Json("select 2 from People where Name!=@1", "Ann"));
             Assert.Equal("", Json("select all from People"));
             Assert.Equal("{\"City\":\"\"}", Json("add column(City) into People"));

@@ -280,7 +280,7 @@ namespace PelvoNia.EntityFramework
                                     {
                                         Name = columnName,
                                         Type = type,
-                                        Value = columnValue.ToString().Trim('\"')
+                                        Value = ReadValue(columnValue.ToString(), type)
                                     };
                                     dataSets.Add(d_Set);
                                 }
@@ -375,7 +375,7 @@ namespace PelvoNia.EntityFramework
                                     {
                                         Name = columnName,
                                         Type = type,
-                                        Value = columnValue.ToString().Trim('\"'),
+                                        Value = ReadValue(columnValue.ToString(), type),
                                     };
 
                                     dataSets.Add(d_Set);
@@ -470,7 +470,7 @@ namespace PelvoNia.EntityFramework
                                 {
                                     Name = columnName,
                                     Type = type,
-                                    Value = columnValue.ToString().Trim('\"')
+                                    Value = ReadValue(columnValue.ToString(), type)
                                 };
                                 dataSets.Add(d_Set);
                                 }
@@ -837,6 +837,19 @@ namespace PelvoNia.EntityFramework
            
 
             return typeof(string);
+        }
+
+        /// <summary>
+        /// The decrypted text is the JSON that EncryptObject wrote: a JSON string is read back as the
+        /// string it holds, other text as the type picked for it.
+        /// </summary>
+        private static object ReadValue(string text, Type type)
+        {
+            if (type != typeof(string))
+            {
+                return Convert.ChangeType(text, type);
+            }
+            return text.StartsWith("\"") ? System.Text.Json.JsonSerializer.Deserialize<string>(text) : text;
         }
 
         private Task ExecuteModify(string TableName,string jsonString,string query) 

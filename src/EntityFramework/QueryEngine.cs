@@ -726,9 +726,9 @@ namespace PelvoNia.EntityFramework
 + "\"" + ":\"" + JsonText(condition_col_val_dictionary.Values?.FirstOrDefault()) + "\"");
                 stringBuilder.Append(",");
                 stringBuilder.Append("\"Operator1\"" + ":\"" + GetOperator1(query) + "\"");
-                stringBuilder.Append(",");
                 if (!String.IsNullOrEmpty(condition))
                 {
+                    stringBuilder.Append(",");
                     stringBuilder.Append("\"Condition\"" + ":\"" + JsonText(condition) + "\"");
                     stringBuilder.Append(",");
                     stringBuilder.Append("\"Operator2\"" + ":\"" + GetOperator2(query) + "\"");
