@@ -11,12 +11,12 @@ namespace PelvoNia.Tests
 {
     public class FileServiceTests
     {
-        private static MemoryStream WhitePng(int width, int height)
+        private static MemoryStream WhitePng(int width, int height, ImageFormat format = null)
         {
             using var bitmap = new Bitmap(width, height);
             using (var graphics = Graphics.FromImage(bitmap)) graphics.Clear(Color.White);
             var stream = new MemoryStream();
-            bitmap.Save(stream, ImageFormat.Png);
+            bitmap.Save(stream, format ?? ImageFormat.Png);
             stream.Position = 0;
             return stream;
         }
@@ -33,6 +33,7 @@ namespace PelvoNia.Tests
         {
             using var blog = new Blog();
             var files = Files(blog, false);
+            Assert.Empty(files.GetFiles().Result);
             var text = Encoding.ASCII.GetBytes("hello");
             files.CreateFile(new MemoryStream(text), "my notes.txt", text.Length).Wait();
             var song = files.CreateFileName(new MemoryStream(text), "song.mp3", 2_500_000, new FileMeta { Artist = "Ann", Album = "One", ReleaseDate = new DateTime(2020, 1, 2), FileType = "Audio" }).Result;
@@ -70,6 +71,12 @@ namespace PelvoNia.Tests
             using var blog = new Blog();
             var files = Files(blog, true);
             var name = files.CreateFileName(WhitePng(400, 300), "photo.png", 5000).Result;
+            var gif = files.CreateFileName(WhitePng(160, 120, ImageFormat.Gif), "wave.gif", 3000).Result;
+            using (var stored = new Bitmap(Path.Combine(blog.Root, "wwwroot", gif)))
+            {
+                Assert.Equal(ImageFormat.Gif, stored.RawFormat);
+                Assert.Contains(Enumerable.Range(0, 160).SelectMany(x => Enumerable.Range(100, 20).Select(y => stored.GetPixel(x, y).ToArgb())), argb => argb != Color.White.ToArgb());
+            }
 
             using var saved = new Bitmap(Path.Combine(blog.Root, "wwwroot", name));
             Assert.Equal((400, 300), (saved.Width, saved.Height));

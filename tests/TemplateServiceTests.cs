@@ -96,6 +96,8 @@ namespace PelvoNia.Tests
             Assert.Contains("New about", Read(blog, "Views/Home/CustomView.cshtml"));
             templates.UpdateTheme("readme", "sunny", "Now darker").Wait();
             Assert.Equal("Now darker", templates.GetTheme("sunny", "readme").Result.Contents.Trim());
+            templates.UpdateTheme("site.css", "sunny", "body{background:#fff}").Wait();
+            Assert.Equal("body{background:#fff}", templates.GetTheme("sunny", "site").Result.Contents.Trim());
 
             File.WriteAllText(Path.Combine(blog.Root, "wwwroot", "page.html"), "<section>Page view</section>");
             templates.Refresh().Wait();
@@ -117,6 +119,11 @@ namespace PelvoNia.Tests
             templates.Add(TemplateZip("rainy"), "rainy.zip", null).Wait();
             Assert.Equal(new[] { "rainy", "windy" }, templates.GetThemes().Result.Select(x => x.Name).OrderBy(x => x));
             Assert.Throws<Exception>(() => { templates.Add(source); });
+            templates.Add(TemplateZip("harbor"), "harbor.zip", null).Wait();
+            templates.Add(TemplateZip("harbor2", false), "harbor2.zip", null).Wait();
+            var harbor = templates.GetTheme("harbor", "readme").Result;
+            Assert.Equal("A clean theme for harbor", harbor.Contents);
+            Assert.Contains("error", harbor.HtmlFile);
 
             var unzipped = Path.Combine(blog.Root, "unzipped");
             templates.UnZipFile(source, unzipped).Wait();

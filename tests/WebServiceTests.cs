@@ -1,4 +1,6 @@
 using System;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
 using PelvoNia.BloggerDotCore.Service;
 using Xunit;
 
@@ -25,8 +27,10 @@ namespace PelvoNia.Tests
             using var blog = new Blog();
             PostService.GraphUrl = Address;
             var posts = new PostService(blog.Configuration);
-            var published = posts.PublishToFacebookPage("1234", UserToken, "New post", "http://blog.test/post/1");
+            var published = posts.PublishToFacebookPage("1234", UserToken, "Tea & cake #baking", "http://blog.test/?a=1&b=2");
             Assert.True(published.IsCompletedSuccessfully);
+            var feed = JObject.Parse(new HttpClient().GetStringAsync($"{Address}/1234/feed?access_token={UserToken}").Result)["data"][0];
+            Assert.Equal(("Tea & cake #baking", "http://blog.test/?a=1&b=2"), ((string)feed["message"], (string)feed["link"]));
 
             var refused = posts.PublishToFacebookPage("1234", "wrong-token", "New post", "http://blog.test/post/1");
             Assert.True(refused.IsFaulted);

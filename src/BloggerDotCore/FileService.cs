@@ -173,6 +173,10 @@ namespace PelvoNia.BloggerDotCore {
         }
         string ReadMediaFile() {
             string media = string.Empty;
+            // The first upload creates the index, so a blog with no files has none yet.
+            if (!File.Exists(MediaFile)) {
+                return media;
+            }
             using (StreamReader sr = new StreamReader(MediaFile)) {
                 media = sr.ReadToEnd();
                 sr.BaseStream.Seek(0, SeekOrigin.Begin);

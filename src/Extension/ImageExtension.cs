@@ -214,7 +214,9 @@ namespace PelvoNia.Extension
             // The stream's position is left at the end after the write. Image.FromStream is still
             // expected to decode it.
             var Ms = CreateImageTextAsync(Text, Width, Height, family, color, style, point, TextFontSize).Result;
-            using (var Img = System.Drawing.Image.FromFile(ImageToAddWaterMark))
+            // Drawn on a full-colour copy, since GDI+ can't draw on an indexed image such as a GIF.
+            using (var Source = System.Drawing.Image.FromFile(ImageToAddWaterMark))
+            using (var Img = new System.Drawing.Bitmap(Source))
             {
                 using (var Text_IMG = System.Drawing.Image.FromStream(Ms))
                 {
@@ -234,8 +236,8 @@ namespace PelvoNia.Extension
                             // first column repeats at the right edge.
                             Img_Graph.FillRectangle(TextureBrush, new System.Drawing.Rectangle(new System.Drawing.Point(X, Y), new System.Drawing.Size(Text_IMG.Width + 1, Text_IMG.Height)));
                             // SaveFilePath must differ from ImageToAddWaterMark, since FromFile
-                            // holds that file open while Img is alive.
-                            Img.Save(SaveFilePath);
+                            // holds that file open while Source is alive.
+                            Img.Save(SaveFilePath, Source.RawFormat);
                         }
                     }
                 }
@@ -250,7 +252,8 @@ namespace PelvoNia.Extension
         {
             var Ms = ms;
             var Ms1 = CreateImageTextAsync(Text, Width, Height, family, color, style, point, TextFontSize).Result;
-            using (var Img = System.Drawing.Image.FromStream(Ms))
+            using (var Source = System.Drawing.Image.FromStream(Ms))
+            using (var Img = new System.Drawing.Bitmap(Source))
             {
                 using (var Text_IMG = System.Drawing.Image.FromStream(Ms1))
                 {
@@ -262,7 +265,7 @@ namespace PelvoNia.Extension
                             int Y = Img.Height - Text_IMG.Height;
                             TextureBrush.TranslateTransform(X, Y);
                             Img_Graph.FillRectangle(TextureBrush, new System.Drawing.Rectangle(new System.Drawing.Point(X, Y), new System.Drawing.Size(Text_IMG.Width + 1, Text_IMG.Height)));
-                            Img.Save(SaveFilePath);
+                            Img.Save(SaveFilePath, Source.RawFormat);
                         }
                     }
                 }

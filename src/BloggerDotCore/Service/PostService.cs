@@ -9,6 +9,7 @@ using PelvoNia.BloggerDotCore.Interface;
 using PelvoNia.Extension;
 using PelvoNia.Utility;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using Microsoft.Data.SqlClient;
 
@@ -333,8 +334,7 @@ namespace PelvoNia.BloggerDotCore.Service
             // A new HttpClient is created per call and never disposed.
             HttpClient Client = new HttpClient();
 
-            // The user token is placed in the query string without escaping.
-            string Url = $"{GraphUrl}/{PageId}?fields=access_token&access_token={UserToken}";
+            string Url = $"{GraphUrl}/{PageId}?fields=access_token&access_token={WebUtility.UrlEncode(UserToken)}";
 
             var response = await Client.GetAsync(Url);
 
@@ -361,9 +361,7 @@ namespace PelvoNia.BloggerDotCore.Service
             // .Result blocks the calling thread until the token request completes.
             string AccessToken = this.FacebookAccesToken(PageId, UserToken).Result;
 
-            // Message and Url are inserted without URL encoding, so characters such as '&' or '#'
-            // split or cut off the query.
-            string FacebookUrl = $"{GraphUrl}/{PageId}/feed?message={Message}&link={Url}&access_token={AccessToken}";
+            string FacebookUrl = $"{GraphUrl}/{PageId}/feed?message={WebUtility.UrlEncode(Message)}&link={WebUtility.UrlEncode(Url)}&access_token={WebUtility.UrlEncode(AccessToken)}";
 
             HttpResponseMessage response = Client.PostAsync($"{FacebookUrl}", new StringContent("")).Result;
 

@@ -502,7 +502,7 @@ namespace PelvoNia.BloggerDotCore.Service
             ValueNotNull(ThemeName);
             var rootFolder = new DirectoryInfo(TemplateFolder);
             var template = new Template();
-            var zipFile = rootFolder.GetFiles("*.zip").FirstOrDefault(x => x.Name.Contains(ThemeName));
+            var zipFile = rootFolder.GetFiles("*.zip").FirstOrDefault(x => x.Name.Equals(ThemeName + ".zip", StringComparison.OrdinalIgnoreCase));
             template.Name = ThemeName;
             using (ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(zipFile.FullName))
             {
@@ -617,7 +617,7 @@ namespace PelvoNia.BloggerDotCore.Service
             {
                 using (ZipArchive zip = new ZipArchive(filestream, ZipArchiveMode.Update))
                 {
-                    var filePath = zip.Entries.FirstOrDefault(x => x.Name.Contains(fileName)).Name;
+                    var filePath = zip.Entries.FirstOrDefault(x => x.Name.Contains(fileName)).FullName;
                     var entry = zip.GetEntry(filePath);
                     if (entry != null)
                     {
