@@ -113,6 +113,7 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "http://cdn.test/x.js" }, html.ExtractUrl());
             Assert.Equal(new[] { "https://cdn.test/a.png" }, "<img src=\"https://cdn.test/a.png\" alt='pic'>".ExtractUrl());
             Assert.Equal("  <p>Body</p>\n\n", "<html><body class=\"x\">\r\n  <p>Body</p>\r\n</body></html>".ExtractHtmlBodyContent());
+            Assert.Equal("<p>One</p>\n<p>Two</p>\n\n", "<html>\n<body class=\"b\">\n<p>One</p>\n<p>Two</p>\n</body>\n</html>".ExtractHtmlBodyContent());
 
             Assert.Equal("a-b c", "a+-b c$".RemoveSymbol().Replace("+", ""));
             Assert.Equal("ab c", "a+-b, c!\n".RemoveCharacter());

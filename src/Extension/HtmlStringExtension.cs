@@ -509,9 +509,8 @@ namespace PelvoNia.Extension
         }
         /// <summary>
         /// The result covers the text from "&lt;body" up to the last "&lt;/body&gt;". The first
-        /// CRLF-separated line is dropped, which is assumed to be the opening tag. If the document
-        /// uses "\n" line endings, everything is dropped. Matching is case-sensitive, and a null
-        /// document throws.
+        /// line (CRLF or "\n" separated) is dropped, which is assumed to be the opening tag.
+        /// Matching is case-sensitive, and a null document throws.
         /// </summary>
         public static string ExtractHtmlBodyContent(this string HtmlDocument)
         {
@@ -522,7 +521,7 @@ namespace PelvoNia.Extension
             {
                 // If "</body>" comes before "<body", the length is negative and Substring throws.
                 var BetweenTag = HtmlDocument.Substring(IndexOfStartContent, IndexOfEndContent - IndexOfStartContent);
-                var WithOutTag = BetweenTag.Split("\r\n");
+                var WithOutTag = BetweenTag.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 for (int i = 1; i < WithOutTag.Length; i++)
                 {
                     Builder.AppendLine(WithOutTag[i]);
