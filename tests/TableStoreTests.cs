@@ -5,6 +5,7 @@ using System.Threading;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using PelvoNia.EntityFramework;
+using PelvoNia.Extension;
 using Xunit;
 
 namespace PelvoNia.Tests
@@ -67,9 +68,27 @@ namespace PelvoNia.Tests
             Assert.Equal(("Gravity's Rainbow & Café", 776), ((string)book["Title"], (int)book["Pages"]));
             dynamic found = db.GetObject("Books", "{\"Title\":\"Gravity's Rainbow & Café\",\"Operator1\":\"=\"}").Result.Single();
             Assert.Equal(776, found.Pages);
+            db.Add("Sizes", "{\"File\":\"film.mkv\",\"Bytes\":5000000000}").Wait();
+            Assert.Equal(5000000000L, (long)JArray.Parse(db.Get("Sizes").Result).Single()["Bytes"]);
+            Assert.Equal(5000000000L, ((dynamic)db.GetObject("Sizes").Result.Single()).Bytes);
+
+            // A value another program encrypted does not decrypt here; the stored text is kept.
+            db.Add("Secrets", "{\"Name\":\"Zed\",\"Kind\":\"x\"}").Wait();
+            var foreign = "data:" + Convert.ToBase64String(new SecurityUtilities("Other, Version=1.0.0.0", "Other, Version=1.0.0.0").EncryptObject("Zed"));
+            using (var connection = new SqlConnection(Connection("people_rows")))
+            {
+                connection.Open();
+                var update = new SqlCommand("UPDATE Secrets SET Name = @name", connection);
+                update.Parameters.AddWithValue("@name", foreign);
+                update.ExecuteNonQuery();
+            }
+            Assert.Equal(foreign, (string)JArray.Parse(db.Get("Secrets").Result).Single()["Name"]);
+            Assert.Equal(foreign, ((dynamic)db.GetObject("Secrets", "{\"Kind\":\"x\",\"Operator1\":\"=\"}").Result.Single()).Name);
 
             db.Drop("People").Wait();
             db.Drop("Books").Wait();
+            db.Drop("Sizes").Wait();
+            db.Drop("Secrets").Wait();
             Assert.Equal(0L, Scalar("people_rows", "SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'people_rows'"));
         }
 

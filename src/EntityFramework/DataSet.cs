@@ -29,7 +29,8 @@ namespace PelvoNia.EntityFramework
             foreach (JProperty property in objectListFromJson.Properties())
             {
                 var firstname = new DataSet();
-                var json_dataType = GetType(property.Value.Type);
+                // A whole number too big for int is kept as long.
+                var json_dataType = property.Value.Type == JTokenType.Integer && (long)property.Value is > int.MaxValue or < int.MinValue ? typeof(long) : GetType(property.Value.Type);
                 firstname.Name = property.Name;
                 firstname.Value = property.Value.ToObject(json_dataType);
                 firstname.Type = json_dataType;

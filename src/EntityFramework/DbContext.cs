@@ -809,8 +809,8 @@ namespace PelvoNia.EntityFramework
 
         /// <summary>
         /// Guesses a type from text in this order: whole number, decimal, date, and otherwise
-        /// string. "42" becomes int, even when it is too big for int since long is what gets
-        /// tested, "4.2" becomes decimal, and "" or null becomes string.
+        /// string. "42" becomes int, a whole number too big for int becomes long, "4.2" becomes
+        /// decimal, and "" or null becomes string.
         /// </summary>
         private Type ConvertToType(string type)
         {
@@ -819,7 +819,7 @@ namespace PelvoNia.EntityFramework
                 bool intParam = long.TryParse(type, out long returedInt);
                 if (intParam)
                 {
-                    return typeof(int);
+                    return returedInt is >= int.MinValue and <= int.MaxValue ? typeof(int) : typeof(long);
                 }
 
                 bool decimalPam = decimal.TryParse(type, out decimal returnDecimal);

@@ -105,7 +105,7 @@ namespace PelvoNia.Extension
             }
             catch
             {
-                result.AppendLine("incorrect key");
+                result.Append("incorrect key");
             }
             return result.ToString();
         }
