@@ -24,6 +24,9 @@ namespace PelvoNia.Tests
             Assert.StartsWith("<div id=\"main\"", doc.GetChildrenAndSelfById("main"));
             Assert.Equal(new[] { "div", "p" }, doc.GetChildrenTagName("div"));
             Assert.Equal(new[] { "div", "p" }, doc.GetChildrenTagNameBySelf("div"));
+            Assert.Equal(("", "", "", ""), (doc.GetChildrenById("Hello"), doc.GetChildrenByTagName("Hello"), doc.GetChildrenAndSelfById("Hello"), doc.GetChildrenAndSelfByTagName("Hello")));
+            Assert.Empty(doc.GetChildrenTagName("Hello").Concat(doc.GetChildrenTagNameBySelf("Hello")));
+            Assert.Equal(("", "", ""), (doc.GetAttributeValue("Hello", "title"), doc.GetUnknownAttributeValue("class", "title"), doc.GetAttributeValue("Hello", "title", "x", null)));
             doc.ReplaceContentById("main", "<b>Hi</b>");
             doc.AppendContentById("main", "<i>there</i>");
             doc.AppendContentById("main", null);
@@ -57,6 +60,10 @@ namespace PelvoNia.Tests
             var linked = HtmlDocument.CreateFromHtmlContent("<a href=\"/posts/1\"><img src=\"/img/thumb1.jpg\"></a><img src=\"/img/plain.png\">", false);
             Assert.Equal(new[] { "/img/thumb1.jpg", "/img/plain.png" }, linked.GetAllUrls(HtmlUrlType.Image));
             Assert.Equal(7, doc.GetAllUrls().Count());
+            Assert.Equal(new[] { "/b.png" }, linked.GetAllUrls(HtmlUrlType.Image, "<p><img src=\"/b.png\"></p>"));
+            Assert.Equal(new[] { "/c.png" }, linked.GetImageLinks("<img src=\"/c.png\">", "none.png"));
+            Assert.Equal("C", linked.GetAttributeValue("img", "title", "<img title=\"C\">"));
+            Assert.Equal("Other", linked.GetInnerText("<b>Other</b>"));
 
             doc.RemoveById("main");
             doc.RemoveByTagName("video");
@@ -84,6 +91,7 @@ namespace PelvoNia.Tests
             Assert.Equal(7, doc.GetWidgetChildrenTagName("widget").Count() + doc.GetWidgetChildrenTagName("left").Count() + 1);
             Assert.StartsWith("<recentposts widget=\"recent\">", doc.GetWidgetChildren("recentposts", "recent"));
             Assert.Equal("", doc.GetWidgetChildren("recentposts", "missing"));
+            Assert.Empty(HtmlDocument.CreateFromHtmlContent("<div widget=\"recent\"></div>", false).GetChildrenByWidgetName(widgets));
         }
 
         [Fact]
@@ -112,6 +120,7 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "image", "video" }, html.ExtractImageAndVideoUrls().Select(x => x.FileType));
             Assert.Equal(new[] { "http://cdn.test/x.js" }, html.ExtractUrl());
             Assert.Equal(new[] { "https://cdn.test/a.png" }, "<img src=\"https://cdn.test/a.png\" alt='pic'>".ExtractUrl());
+            Assert.Equal(new[] { "http://cdn.test/u.png" }, "<img src=http://cdn.test/u.png alt=pic>".ExtractUrl());
             Assert.Equal("  <p>Body</p>\n\n", "<html><body class=\"x\">\r\n  <p>Body</p>\r\n</body></html>".ExtractHtmlBodyContent());
             Assert.Equal("<p>One</p>\n<p>Two</p>\n\n", "<html>\n<body class=\"b\">\n<p>One</p>\n<p>Two</p>\n</body>\n</html>".ExtractHtmlBodyContent());
 
@@ -145,6 +154,10 @@ namespace PelvoNia.Tests
             Assert.Equal(bytes, new MemoryStream(File.ReadAllBytes(text)).GetByteImage());
             Assert.Equal(bytes, text.GetByteImageAsync().Result);
             using (var image = bytes.GetImage()) Assert.Equal(60, image.Width);
+            var gif = Path.Combine(dir, "text.gif");
+            using (var image = new Bitmap(text)) image.Save(gif, ImageFormat.Gif);
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, gif.GetByteImage().Take(4));
+            Assert.Equal(gif.GetByteImage(), new MemoryStream(File.ReadAllBytes(gif)).GetByteImage());
             using (var image = text.GetImage()) Assert.Equal(40, image.Height);
 
             var marked = Path.Combine(dir, "marked.png");
@@ -171,6 +184,11 @@ namespace PelvoNia.Tests
             Assert.Equal("42", security.ConvertFromHex(hex));
             Assert.Equal("José", security.ConvertFromHex(security.ConvertToHex("José")));
             Assert.Equal(32, Convert.FromBase64String(SecurityUtilities.HashValue(post)).Length);
+            Assert.Equal(SecurityUtilities.HashValue(post), SecurityUtilities.HashValue(post));
+            var sealedText = security.Encrypt("sealed");
+            Assert.Equal(security.Signature(post), security.Signature(post));
+            Assert.NotEqual(security.Signature(post), security.Signature(new Post { PostId = "p2" }));
+            Assert.Equal("sealed", security.Decrypt(sealedText));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace PelvoNia.Extension
     /// <summary>
     /// Wraps an HtmlAgilityPack document behind a string copy. _htmlString holds the current text,
     /// and every edit method writes to it. Document is the parsed tree used for lookups. The tree
-    /// is only refreshed from the string through Update.
+    /// is refreshed from the string through Update, or from the htmlContent a read is given.
     /// </summary>
     public class HtmlDocument
     {
@@ -20,7 +20,7 @@ namespace PelvoNia.Extension
         /// <summary>
         /// When true, each edit reparses _htmlString into Document before searching, so lookups see
         /// earlier edits. When false, Document stays as first loaded while _htmlString keeps
-        /// changing.
+        /// changing, unless a read is given htmlContent.
         /// </summary>
         private bool _isUpadating;
 
@@ -93,6 +93,19 @@ namespace PelvoNia.Extension
             if (_isUpadating)
             {
                 Document.LoadHtml(htmlContent);
+            }
+        }
+
+        /// <summary>
+        /// Parses a caller's htmlContent into Document in either mode and keeps it as the stored
+        /// text, so a read given htmlContent looks at that content. Null leaves both as they are.
+        /// </summary>
+        private void LoadContent(string htmlContent)
+        {
+            if (htmlContent != null)
+            {
+                Document.LoadHtml(htmlContent);
+                _htmlString = htmlContent;
             }
         }
 
@@ -400,8 +413,8 @@ namespace PelvoNia.Extension
             if (_htmlString.Contains(Id) == true)
             {
                 // SelectSingleNode returns null when the substring check passed but no element has
-                // that id, and reading InnerHtml then throws NullReferenceException.
-                Content = Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']").InnerHtml;
+                // that id, and Content then stays empty.
+                Content = Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']")?.InnerHtml ?? string.Empty;
             }
             return Content;
         }
@@ -415,7 +428,7 @@ namespace PelvoNia.Extension
             var Content = string.Empty;
             if (_htmlString.Contains(TagName) == true)
             {
-                Content = Document.DocumentNode.SelectSingleNode("//" + TagName).InnerHtml;
+                Content = Document.DocumentNode.SelectSingleNode("//" + TagName)?.InnerHtml ?? string.Empty;
             }
             return Content;
         }
@@ -429,7 +442,7 @@ namespace PelvoNia.Extension
             var Content = string.Empty;
             if (_htmlString.Contains(Id) == true)
             {
-                Content = Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']").OuterHtml;
+                Content = Document.DocumentNode.SelectSingleNode("//*[@id='" + Id + "']")?.OuterHtml ?? string.Empty;
             }
             return Content;
         }
@@ -443,7 +456,7 @@ namespace PelvoNia.Extension
             var Content = string.Empty;
             if (_htmlString.Contains(TagName) == true)
             {
-                Content = Document.DocumentNode.SelectSingleNode("//" + TagName).OuterHtml;
+                Content = Document.DocumentNode.SelectSingleNode("//" + TagName)?.OuterHtml ?? string.Empty;
             }
             return Content;
         }
@@ -451,7 +464,8 @@ namespace PelvoNia.Extension
         /// <summary>
         /// With no parent tag, this lists the name of every element in the tree. With a parent tag,
         /// it lists the first match and its descendants. It returns null when parentTagName is
-        /// given but not found in the text. Repeated tags appear once per element.
+        /// given but not found in the text, and an empty list when no element has that tag.
+        /// Repeated tags appear once per element.
         /// </summary>
         public IEnumerable<string> GetChildrenTagNameBySelf(string parentTagName = null)
         {
@@ -466,7 +480,7 @@ namespace PelvoNia.Extension
                 }
                 else
                 {
-                    htmlNodes = Document.DocumentNode.SelectSingleNode("//" + parentTagName).DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray<HtmlNode>();
+                    htmlNodes = Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray<HtmlNode>() ?? Array.Empty<HtmlNode>();
                 }
 
                 returnData = Array.ConvertAll<HtmlNode, string>(htmlNodes, b => b.OriginalName);
@@ -486,7 +500,7 @@ namespace PelvoNia.Extension
                 }
                 else
                 {
-                    htmlNodes = Document.DocumentNode.SelectSingleNode("//" + parentTagName).DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray<HtmlNode>();
+                    htmlNodes = Document.DocumentNode.SelectSingleNode("//" + parentTagName)?.DescendantsAndSelf().Where(x => x.NodeType == HtmlNodeType.Element).ToArray<HtmlNode>() ?? Array.Empty<HtmlNode>();
                 }
 
                 returnData = Array.ConvertAll<HtmlNode, string>(htmlNodes, b => b.OriginalName);
@@ -516,10 +530,9 @@ namespace PelvoNia.Extension
 
         public IEnumerable<string> GetImageLinks(string htmlContent, string defaultValue)
         {
-            // Overwrites the stored text without reparsing, so the query below still runs on
-            // Document's existing tree. This overload returns null rather than an empty list when
-            // no images are found.
-            _htmlString = htmlContent;
+            // The query below runs on htmlContent, which also becomes the stored text. This
+            // overload returns null rather than an empty list when no images are found.
+            LoadContent(htmlContent);
             string[] imageLinks = null;
             if (_htmlString.Contains("<img") == true)
             {
@@ -601,9 +614,8 @@ namespace PelvoNia.Extension
             {
                 throw new ArgumentNullException("TagName or Id And Name");
             }
-            // A non-null htmlContent replaces the stored text but is not parsed. Lookups below
-            // still use the current tree.
-            _htmlString = htmlContent ?? _htmlString;
+            // A non-null htmlContent replaces the stored text and the tree the lookups below use.
+            LoadContent(htmlContent);
             string value = string.Empty;
             if (_htmlString.Contains(TagNameOrId) == true)
             {
@@ -614,9 +626,8 @@ namespace PelvoNia.Extension
                 {
                     reachedNode = Document.DocumentNode.SelectSingleNode("//*[@id='" + TagNameOrId + "']");
                 }
-                // A missing attribute gives an empty string. If neither lookup finds a node, this
-                // dereferences null.
-                value = reachedNode.GetAttributeValue(Name, string.Empty);
+                // A missing attribute, or no node from either lookup, gives an empty string.
+                value = reachedNode?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return value;
         }
@@ -627,12 +638,12 @@ namespace PelvoNia.Extension
             {
                 throw new ArgumentNullException("TagName or Id And Name");
             }
-            _htmlString = htmlContent ?? _htmlString;
+            LoadContent(htmlContent);
             string value = string.Empty;
             if (_htmlString.Contains(attributeName) == true)
             {
                 var reachedNode = Document.DocumentNode.SelectSingleNode("//*[@" + attributeName + "='" + 1 + "']");
-                value = reachedNode.GetAttributeValue(Name, string.Empty);
+                value = reachedNode?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return value;
         }
@@ -643,7 +654,7 @@ namespace PelvoNia.Extension
             {
                 throw new ArgumentNullException("TagName or Id And Name");
             }
-            _htmlString = htmlContent ?? _htmlString;
+            LoadContent(htmlContent);
             string value = string.Empty;
             if (_htmlString.Contains(TagNameOrId) == true)
             {
@@ -654,7 +665,7 @@ namespace PelvoNia.Extension
                 {
                     reachedNode = Document.DocumentNode.SelectSingleNode("// " + TagNameOrId);
                 }
-                value = reachedNode.GetAttributeValue(Name, string.Empty);
+                value = reachedNode?.GetAttributeValue(Name, string.Empty) ?? string.Empty;
             }
             return value;
         }
@@ -687,7 +698,7 @@ namespace PelvoNia.Extension
                 // Takes the first element matching TagName and collects it plus all its
                 // descendants. Only element nodes are kept, so text and comments do not become
                 // widgets.
-                IEnumerable<HtmlNode> htmlNodes = Document.DocumentNode.SelectSingleNode("//" + TagName).DescendantsAndSelf();
+                IEnumerable<HtmlNode> htmlNodes = Document.DocumentNode.SelectSingleNode("//" + TagName)?.DescendantsAndSelf();
                 if (htmlNodes != null)
                 {
                     htmlNodes = htmlNodes.Where(x => x.NodeType == HtmlNodeType.Element);
@@ -734,12 +745,12 @@ namespace PelvoNia.Extension
 
         /// <summary>
         /// A null htmlUrlType returns every src, href and controls value. Any other type filters by
-        /// the element's tag or markup or by the value's file extension. Values come from the current
-        /// tree, which is not reparsed from HtmlContent here.
+        /// the element's tag or markup or by the value's file extension. Values come from HtmlContent
+        /// when it is given, else from the current tree.
         /// </summary>
         public IEnumerable<string> GetAllUrls(HtmlUrlType? htmlUrlType = null, string HtmlContent = null)
         {
-            _htmlString = HtmlContent ?? _htmlString;
+            LoadContent(HtmlContent);
             IList<string> linksList = new List<string>();
             // Keeps nodes with a non-empty href or src that is not just "#". Once a node
             // qualifies, its other listed attributes are still read, including an href of "#".
@@ -825,13 +836,12 @@ namespace PelvoNia.Extension
         }
 
         /// <summary>
-        /// Unlike the URL and attribute readers, this reparses in updating mode, so the returned
-        /// text reflects HtmlContent or earlier edits. When not updating, it reads the original
-        /// tree.
+        /// The returned text reflects HtmlContent when it is given. Without it, this reparses in
+        /// updating mode, so earlier edits show; when not updating, it reads the original tree.
         /// </summary>
         public string GetInnerText(string HtmlContent = null)
         {
-            _htmlString = HtmlContent ?? _htmlString;
+            LoadContent(HtmlContent);
             Update(_htmlString);
             return Document.DocumentNode.InnerText;
         }

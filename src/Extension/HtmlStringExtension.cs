@@ -551,12 +551,11 @@ namespace PelvoNia.Extension
                         if (Start != -1)
                         {
                             var _URLS = item.Substring(Start);
-                            // The address ends at the first quote. If none is found, End is -1
-                            // and Substring throws.
+                            // The address ends at the first quote, or, unquoted, at the first space.
                             int End = _URLS.IndexOfAny(new char[] { '\'', '\"' });
                             // End is measured within _URLS, which starts at Start, so it serves as
                             // a length here.
-                            Result.Add(item.Substring(Start, End));
+                            Result.Add(item.Substring(Start, End == -1 ? _URLS.Split(' ')[0].Length : End));
                         }
                     }
                 }

@@ -21,7 +21,9 @@ namespace PelvoNia.Extension
         {
             if (!string.IsNullOrEmpty(Path))
             {
-                using (var img = System.Drawing.Image.FromFile(Path))
+                // Drawn through a full-colour copy, since GDI+ can't draw on an indexed image such as a GIF.
+                using (var source = System.Drawing.Image.FromFile(Path))
+                using (var img = new System.Drawing.Bitmap(source))
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
@@ -50,7 +52,8 @@ namespace PelvoNia.Extension
             {
                 if (Path is not null)
                 {
-                    using (var img = System.Drawing.Image.FromFile(Path))
+                    using (var source = System.Drawing.Image.FromFile(Path))
+                    using (var img = new System.Drawing.Bitmap(source))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -79,7 +82,8 @@ namespace PelvoNia.Extension
         {
             if (Path != null)
             {
-                using (var img = System.Drawing.Image.FromStream(Path))
+                using (var source = System.Drawing.Image.FromStream(Path))
+                using (var img = new System.Drawing.Bitmap(source))
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
@@ -104,7 +108,8 @@ namespace PelvoNia.Extension
             {
                 if (Path != null)
                 {
-                    using (var img = System.Drawing.Image.FromStream(Path))
+                    using (var source = System.Drawing.Image.FromStream(Path))
+                    using (var img = new System.Drawing.Bitmap(source))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -125,17 +130,14 @@ namespace PelvoNia.Extension
             });
         }
         /// <summary>
-        /// The stream is disposed before the Image is returned. GDI+ images loaded from a stream
-        /// may need that stream for later operations, so using the result can fail.
+        /// The stream is left open for the returned Image, since GDI+ images loaded from a stream
+        /// may need it for later operations.
         /// </summary>
         public static System.Drawing.Image GetImage(this byte[] ImageByte)
         {
             if (ImageByte != null)
             {
-                using (MemoryStream ms = new MemoryStream(ImageByte))
-                {
-                    return System.Drawing.Image.FromStream(ms);
-                }
+                return System.Drawing.Image.FromStream(new MemoryStream(ImageByte));
             }
             return null;
         }
@@ -146,10 +148,7 @@ namespace PelvoNia.Extension
         {
             if (ImageByte != null)
             {
-                using (MemoryStream ms = new MemoryStream(ImageByte))
-                {
-                    return Task.FromResult(System.Drawing.Image.FromStream(ms));
-                }
+                return Task.FromResult(System.Drawing.Image.FromStream(new MemoryStream(ImageByte)));
             }
             return null;
         }
@@ -211,9 +210,9 @@ namespace PelvoNia.Extension
         /// </summary>
         public static Task CreateImageWithWaterMarkAsync(string Text, string ImageToAddWaterMark, string SaveFilePath, int Width, int Height, float TextFontSize, System.Drawing.FontFamily family, System.Drawing.Color color, System.Drawing.FontStyle style, System.Drawing.PointF point)
         {
-            // The stream's position is left at the end after the write. Image.FromStream is still
-            // expected to decode it.
+            // The stream's position is left at the end after the write, so it is rewound to decode it.
             var Ms = CreateImageTextAsync(Text, Width, Height, family, color, style, point, TextFontSize).Result;
+            Ms.Position = 0;
             // Drawn on a full-colour copy, since GDI+ can't draw on an indexed image such as a GIF.
             using (var Source = System.Drawing.Image.FromFile(ImageToAddWaterMark))
             using (var Img = new System.Drawing.Bitmap(Source))
@@ -252,6 +251,7 @@ namespace PelvoNia.Extension
         {
             var Ms = ms;
             var Ms1 = CreateImageTextAsync(Text, Width, Height, family, color, style, point, TextFontSize).Result;
+            Ms1.Position = 0;
             using (var Source = System.Drawing.Image.FromStream(Ms))
             using (var Img = new System.Drawing.Bitmap(Source))
             {

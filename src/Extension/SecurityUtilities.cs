@@ -124,12 +124,14 @@ namespace PelvoNia.Extension
         public string Signature(object content)
         {
             var result = new StringBuilder();
+            var password = Password;
             Password = Password + ":" + Convert.ToBase64String(Encoding.ASCII.GetBytes(SignaturePassword));
             var objectToStamp = EncryptObject(content);
+            Password = password;
             using (SHA256 hash = SHA256.Create())
             {
                 byte[] signature = hash.ComputeHash(objectToStamp);
-                result.Append(signature);
+                result.Append(Convert.ToHexString(signature));
             }
             return result.ToString();
         }
@@ -144,7 +146,7 @@ namespace PelvoNia.Extension
                 if (property.Name.Contains("Id", StringComparison.OrdinalIgnoreCase))
                 {
                     object id = property.GetValue(value);
-                    result.Append(id?.ToString() + stamp.GetHashCode().ToString());
+                    result.Append(id?.ToString() + stamp.GetType().FullName);
                 };
             }
             return result.ToString();
