@@ -74,6 +74,7 @@ namespace PelvoNia.Tests
 
             var ann = host.Accounts.GetUserByName("ann").Result;
             Assert.Equal("Admin", ann.Role);
+            Assert.True(ann.EmailConfirmed);
             Assert.NotEqual("10.0.0.1", ann.IPAddress);
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, ann.UserImage.Take(4));
             Assert.Equal(image, host.Accounts.GetUserByEmail("bob@blog.test").Result.UserImage);
@@ -136,11 +137,16 @@ namespace PelvoNia.Tests
         public void VerificationCodesAndPasswordChange()
         {
             using var host = new AccountHost();
-            host.Register("ann");
+            host.Accounts.Register("ann", "First", "Last", "Secret#1", "ann@blog.test", "Admin", "10.0.0.1", out _, true).Wait();
+            Assert.False(host.Accounts.GetUserByName("ann").Result.EmailConfirmed);
             var code = host.Accounts.GetVerificationCode("content").Result;
             Assert.Equal("Successfully", host.Accounts.VerifyCode("content", code).Result);
             Assert.Equal("Invalid Token", host.Accounts.VerifyCode("other", code).Result);
             Assert.Equal("Invalid Token", host.Accounts.VerifyCode("content", "00").Result);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("da-DK");
+            Assert.Equal("Successfully", host.Accounts.VerifyCode("content", host.Accounts.GetVerificationCode("content").Result).Result);
+            System.Globalization.CultureInfo.CurrentCulture = culture;
 
             var emailCode = host.Accounts.GetVerificationCode("ann@blog.test").Result;
             Assert.Equal("your account has been confirmed please login", host.Accounts.VerifyEmailCode("ann@blog.test", emailCode).Result);

@@ -24,6 +24,8 @@ namespace PelvoNia.Tests
             var cache = new MemoryCacheData(blog.Configuration);
             Assert.Equal("Cached post", cache.Get<IEnumerable<Label>>("_PostKey").Result.Single().Post.Title);
             Assert.Equal("Cached page", cache.Get<IEnumerable<Page>>("_PageKey").Result.Single().Title);
+            new PostService(blog.Configuration).Publish("News", "Ann", "Later post", "x").Wait();
+            Assert.Single(cache.Get<IEnumerable<Label>>("_PostKey").Result);
 
             cache.Add("answer", 41).Wait();
             cache.Add("answer", 42).Wait();

@@ -125,6 +125,7 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "Post 11" }, Titles(posts.NextPost(3, 5, all).Result));
             Assert.Equal(new[] { "Post 6", "Post 7", "Post 8", "Post 9", "Post 10" }, Titles(posts.PrevPost(3, 5, all).Result));
             Assert.Equal(new[] { "Post 1", "Post 2", "Post 3", "Post 4", "Post 5" }, Titles(posts.PrevPost(2, 5, all).Result));
+            Assert.Empty(posts.NextPost(2, 5, x => false).Result.Concat(posts.PrevPost(2, 5, x => false).Result));
         }
 
         [Fact]

@@ -10,17 +10,17 @@ namespace PelvoNia.BloggerDotCore {
     [Serializable]
     public class PostNotFound : Exception {
 
-        public PostNotFound(string Name) : base(string.Format("Post of given Id not found : "+Name)) { }
+        public PostNotFound(string Name) : base(string.Format("Post of given Id not found : {0}", Name)) { }
     }
     [Serializable]
     public class PageNotFound : Exception {
 
-        public PageNotFound(string Name) : base(string.Format("Page of given Id not found : " + Name)) { }
+        public PageNotFound(string Name) : base(string.Format("Page of given Id not found : {0}", Name)) { }
     }
     [Serializable]
     public class CommentNotFound : Exception {
 
-        public CommentNotFound(string PostId, string CommentId) : base(string.Format("Comment of given Id not found : PostId : " + PostId+", CommentId: "+CommentId)) { }
+        public CommentNotFound(string PostId, string CommentId) : base(string.Format("Comment of given Id not found : PostId : {0}, CommentId: {1}", PostId, CommentId)) { }
     }
     
     [Serializable]

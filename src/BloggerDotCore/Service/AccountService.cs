@@ -479,7 +479,7 @@ namespace PelvoNia.BloggerDotCore.Service
                                 Role = role,
                                 FirstName = firstname,
                                 LastName = lastname,
-                                EmailConfirmed = isConfirmRequired,
+                                EmailConfirmed = !isConfirmRequired,
                                 IPAddress = ipAddress
                         };
 
@@ -540,7 +540,7 @@ namespace PelvoNia.BloggerDotCore.Service
 
                         SecurityUtilities securityUtilities = new SecurityUtilities();
                         var plainToken = securityUtilities.ConvertFromHex(token);
-                        if (!plainToken.Contains(":"))
+                        if (!plainToken.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator))
                         {
                                 return Task.FromResult("Invalid Token");
                         }
@@ -553,8 +553,10 @@ namespace PelvoNia.BloggerDotCore.Service
                         string targeHashedValue = spiltedToken[0];
                         string salt = spiltedToken[1];
                         string dateExpired = spiltedToken[2].Trim();
-                        // Throws FormatException when the third part isn't a readable date.
-                        DateTime dateExpire = DateTime.Parse(dateExpired);
+                        if (!DateTime.TryParse(dateExpired, out DateTime dateExpire))
+                        {
+                                return Task.FromResult("Invalid Token");
+                        }
 
                         // Local time on both sides. For example, a code issued at 10:00 is
                         // rejected from just after 10:15 on.

@@ -51,10 +51,10 @@ namespace PelvoNia.BloggerDotCore.Service
 
                 public Task Add(string PostId, string Name, string Content)
                 {
-                        // The post is reached through a label that references it, so a comment can
-                        // only be attached to a post that has at least one label.
+                        // The post is reached through a label that references it, or, with no label,
+                        // read from the posts.
                         Label? label = this.Database.Label.Include(x => x.Post).FirstOrDefault(x => x.Post!.PostId.Equals(PostId));
-                        Label comentIn = label ?? this.Database.Label.Include(x => x.Post).FirstOrDefault(x => x.Post!.PostId.Equals(PostId))!;
+                        Label comentIn = label ?? new Label { Post = this.Database.Post.First(x => x.PostId.Equals(PostId)) };
                         Comment comment = new Comment()
                         {
                                 Name = Name,

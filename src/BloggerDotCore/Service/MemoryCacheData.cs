@@ -73,10 +73,9 @@ namespace PelvoNia.BloggerDotCore.Service
         /// <returns>Awaitable task</returns>
         public Task LoadDataToCache()
         {
-            // At most 300 items of each kind are cached; Take keeps the query lazy, so items are
-            // read from the database when the cached sequence is enumerated.
-            var posts = _PostService.Get().Result.Take(300);
-            var pages = _PageService.Get().Result.Take(300);
+            // At most 300 items of each kind are cached, read from the database here.
+            var posts = _PostService.Get().Result.Take(300).ToList();
+            var pages = _PageService.Get().Result.Take(300).ToList();
             Add(PostKey, posts).Wait();
             Add(PageKey, pages).Wait();
             return Task.CompletedTask;

@@ -309,9 +309,8 @@ namespace PelvoNia.BloggerDotCore.Service
         public Task Unpublish(string PageId)
         {
             ValidateNullObject(PageId);
-            // Unlike Publish(string), this lookup skips the stamp check, so a tampered page can
-            // still be unpublished and is re-stamped as valid.
-            var oldpage = Database.Page.AsEnumerable().FirstOrDefault(x => x.PageId.Equals(PageId));
+            // As in Publish(string), a tampered page reports PageNotFound.
+            var oldpage = Database.Page.AsEnumerable().FirstOrDefault(x => x.PageId.Equals(PageId) && x.VerifyHash(x.SecurityStamp));
             if (oldpage != null)
             {
                 oldpage.IsDraft = true;

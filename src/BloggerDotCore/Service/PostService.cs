@@ -200,8 +200,6 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             this.ValidateNullObject(PostId);
 
-            // The hash is checked against the Post here, whereas the Publish and Search paths
-            // check it against the Label.
             var result = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(PostId) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             return Task.FromResult(result);
@@ -281,9 +279,7 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             this.ValidateNullObject(PostId);
 
-            // The hash is checked against the Label object rather than the Post, so a post passes
-            // only when that check matches what HashValue(Post) stored.
-            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(PostId) && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp));
+            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(PostId) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             if (Post != null)
             {
@@ -388,7 +384,7 @@ namespace PelvoNia.BloggerDotCore.Service
 
             // Matches on calendar day, month and year only, so any time of day on that date
             // matches.
-            var Label = this.Database.Label.Include(x => x.Post).AsEnumerable().Where(x => (x.Post.PostedDate.Day.Equals(dateTime.Day) && x.Post.PostedDate.Month.Equals(dateTime.Month) && x.Post.PostedDate.Year.Equals(dateTime.Year)) && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp));
+            var Label = this.Database.Label.Include(x => x.Post).AsEnumerable().Where(x => (x.Post.PostedDate.Day.Equals(dateTime.Day) && x.Post.PostedDate.Month.Equals(dateTime.Month) && x.Post.PostedDate.Year.Equals(dateTime.Year)) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             return Task.FromResult(Label);
         }
@@ -402,7 +398,7 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             // Case-insensitive substring match; a null PostTitle or a post with a null Title
             // throws when the query is enumerated.
-            var Label = this.Database.Label.Include(x => x.Post).AsEnumerable().Where(x => x.Post.Title.ToLower().Contains(PostTitle.ToLower()) && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp));
+            var Label = this.Database.Label.Include(x => x.Post).AsEnumerable().Where(x => x.Post.Title.ToLower().Contains(PostTitle.ToLower()) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             return Task.FromResult(Label);
         }
@@ -476,9 +472,7 @@ namespace PelvoNia.BloggerDotCore.Service
         {
             this.ValidateNullObject(PostId);
 
-            // The hash is checked against the Label here as well, the same way as in Publish by
-            // id.
-            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(PostId) && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp));
+            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(PostId) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             if (Post != null)
             {
@@ -526,7 +520,7 @@ namespace PelvoNia.BloggerDotCore.Service
             // run.
             this.ValidateNullObject(Label.Post.PostId);
 
-            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(Label.Post.PostId) && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp));
+            Label Post = this.Database.Label.Include(x => x.Post).AsEnumerable().FirstOrDefault(x => x.Post.PostId.Equals(Label.Post.PostId) && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp));
 
             if (Post != null)
             {
@@ -544,10 +538,8 @@ namespace PelvoNia.BloggerDotCore.Service
                 // it was last edited.
                 Post.Post.PostedDate = DateTime.Now;
 
-                // The stamp is hashed from the incoming Label.Post, not from the stored entity,
-                // and that object does not carry the new PostedDate; the stored stamp matches only
-                // if HashValue ignores the fields that differ.
-                Post.Post.SecurityStamp = SecurityUtilities.HashValue(Label.Post);
+                // The stamp is hashed from the stored entity, which now carries every new field.
+                Post.Post.SecurityStamp = SecurityUtilities.HashValue(Post.Post);
 
                 this.Database.Label.Update(Post);
             }
@@ -688,13 +680,13 @@ namespace PelvoNia.BloggerDotCore.Service
                 // page skips 10 rows.
                 pageNumber *= totalCount;
                 IEnumerable<Label> Result = Label.Take(pageNumber);
-                // Assumes the filtered set is in ascending Id order; when it is empty,
-                // LastOrDefault gives null and .Id throws.
-                int Id = Result.LastOrDefault().Id;
+                // Assumes the filtered set is in ascending Id order; when it is empty, Id is 0 and
+                // the page is empty.
+                int Id = Result.LastOrDefault()?.Id ?? 0;
 
                 // Keyset paging: takes the rows after the last Id of the earlier pages, checking
                 // the hash only on this path.
-                Label = Label.AsEnumerable().Where(x => x.Id > Id && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp)).Take(totalCount);
+                Label = Label.AsEnumerable().Where(x => x.Id > Id && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp)).Take(totalCount);
             }
 
             return Task.FromResult(Label);
@@ -724,9 +716,9 @@ namespace PelvoNia.BloggerDotCore.Service
                 IEnumerable<Label> Result = Label.Take(pageNumber);
                 // Same offset as NextPost, but this keeps the last rows up to and including that
                 // boundary, which is the page just before it.
-                int Id = Result.LastOrDefault().Id;
+                int Id = Result.LastOrDefault()?.Id ?? 0;
 
-                Label = Label.AsEnumerable().Where(x => x.Id <= Id && SecurityUtilities.VerifyHash(x, x.Post.SecurityStamp)).TakeLast(totalCount);
+                Label = Label.AsEnumerable().Where(x => x.Id <= Id && SecurityUtilities.VerifyHash(x.Post, x.Post.SecurityStamp)).TakeLast(totalCount);
             }
 
             return Task.FromResult(Label);

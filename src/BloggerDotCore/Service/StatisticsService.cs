@@ -12,6 +12,7 @@ namespace PelvoNia.BloggerDotCore.Service
         /// <summary>
         /// The client.
         /// </summary>
+        [System.ThreadStatic]
         private static HttpClient Client;
 
         /// <summary>
@@ -20,14 +21,13 @@ namespace PelvoNia.BloggerDotCore.Service
         /// <returns>The get.</returns>
         public static Statistics GetStatistics()
         {
-            // Disposing the client each call leaves the static field pointing to a disposed
-            // instance, and concurrent calls overwrite each other.
+            // Each thread has its own client field, so a concurrent call can't dispose another's.
             using (Client = new HttpClient())
             {
                 var response = Client.GetAsync(Url).Result;
 
-                // .Result blocks the calling thread; the status code is not checked, so an error
-                // body is still deserialized.
+                // .Result blocks the calling thread; an error status throws HttpRequestException.
+                response.EnsureSuccessStatusCode();
                 return JsonConvert.DeserializeObject<Statistics>(response.Content.ReadAsStringAsync().Result);
             }
         }
