@@ -45,7 +45,9 @@ namespace PelvoNia.Tests
             Assert.Equal(new[] { "c", "a" }, cache.Get());
             Assert.Equal(new[] { "c", "a" }, memoryCache.Get<List<string>>("words"));
             cache.Add("d", "other");
-            Assert.Equal(new[] { "c", "a", "d" }, cache.Get("other"));
+            Assert.Equal(new[] { "d" }, cache.Get("other"));
+            cache.Remove("c", "words");
+            Assert.Equal(new[] { "a" }, cache.Get("words"));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace PelvoNia.Tests
             var text = Encoding.ASCII.GetBytes("hello");
             files.CreateFile(new MemoryStream(text), "my notes.txt", text.Length).Wait();
             var song = files.CreateFileName(new MemoryStream(text), "song.mp3", 2_500_000, new FileMeta { Artist = "Ann", Album = "One", ReleaseDate = new DateTime(2020, 1, 2), FileType = "Audio" }).Result;
-            files.CreateFile(WhitePng(10, 10), "photo.png", 1500).Wait();
+            files.CreateFile(WhitePng(10, 10), "photo.PNG", 1500).Wait();
             var copy = Path.Combine(blog.Root, "copy.txt");
             files.CreateFile(Path.Combine(blog.Root, "wwwroot", files.GetFiles().Result.First().FileName), copy).Wait();
             Assert.Equal("hello", File.ReadAllText(copy));

@@ -25,7 +25,7 @@ namespace PelvoNia.Tests
         }
 
         /// <summary>A template zip as a designer makes it: one folder named after the template.</summary>
-        public static MemoryStream TemplateZip(string name, bool complete = true)
+        public static MemoryStream TemplateZip(string name, bool complete = true, bool inFolder = true)
         {
             var files = new Dictionary<string, string>
             {
@@ -38,7 +38,7 @@ namespace PelvoNia.Tests
             var stream = new MemoryStream();
             using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
                 foreach (var file in files)
-                    using (var writer = new StreamWriter(zip.CreateEntry(name + "/" + file.Key).Open()))
+                    using (var writer = new StreamWriter(zip.CreateEntry((inFolder ? name + "/" : "") + file.Key).Open()))
                         writer.Write(file.Value);
             stream.Position = 0;
             return stream;
@@ -98,6 +98,8 @@ namespace PelvoNia.Tests
             Assert.Equal("Now darker", templates.GetTheme("sunny", "readme").Result.Contents.Trim());
             templates.UpdateTheme("site.css", "sunny", "body{background:#fff}").Wait();
             Assert.Equal("body{background:#fff}", templates.GetTheme("sunny", "site").Result.Contents.Trim());
+            templates.UpdateTheme("print.css", "sunny", "p{}").Wait();
+            Assert.Equal("p{}", templates.GetTheme("sunny", "print").Result.Contents.Trim());
 
             File.WriteAllText(Path.Combine(blog.Root, "wwwroot", "page.html"), "<section>Page view</section>");
             templates.Refresh().Wait();
@@ -106,6 +108,11 @@ namespace PelvoNia.Tests
             templates.Delete("sunny").Wait();
             Assert.Empty(templates.GetThemes().Result);
             Assert.Throws<FileNotFoundException>(() => { templates.Delete("sunny"); });
+            templates.AddOperation(TemplateZip("flat", inFolder: false), "flat.zip").Wait();
+            Assert.Contains(ZipFile.OpenRead(Path.Combine(blog.Root, "Templates", "flat.zip")).Entries, x => x.FullName == "index.html");
+            Assert.ThrowsAny<Exception>(() => { templates.AddOperation(new MemoryStream(new byte[] { 1, 2, 3 }), "cloudy.zip"); });
+            templates.AddOperation(TemplateZip("cloudy"), "cloudy.zip").Wait();
+            Assert.Equal(new[] { "cloudy", "flat" }, templates.GetThemes().Result.Select(x => x.Name).OrderBy(x => x));
         }
 
         [Fact]

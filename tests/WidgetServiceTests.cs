@@ -33,8 +33,11 @@ namespace PelvoNia.Tests
             Assert.Equal("Featured", Widgets(blog).GetLayoutWidgets(LayoutEnum.Right).Result.Single().Title);
             Assert.Contains("<right><featureposts", File.ReadAllText(Path.Combine(blog.Root, "Views", "Shared", "_Layout.cshtml")));
 
-            Widgets(blog).RemoveWidget("left", 0).Wait();
+            widgets.RemoveWidget("left", 0).Wait();
+            Assert.Equal("singlepage", widgets.GetLayoutWidgets(LayoutEnum.Left).Result.Single().Name);
             Assert.Equal("singlepage", Widgets(blog).GetLayoutWidgets(LayoutEnum.Left).Result.Single().Name);
+            widgets.AddWidget("bottom", "featureposts", "featured").Wait();
+            Assert.Equal("Featured", widgets.GetLayoutWidgets(LayoutEnum.Bottom).Result.Single().Title);
             Assert.DoesNotContain("Recent", File.ReadAllText(Path.Combine(blog.Root, "Views", "Shared", "_Layout.cshtml")));
         }
     }

@@ -135,6 +135,7 @@ namespace PelvoNia.BloggerDotCore {
             using (MemoryStream memoryStream = new MemoryStream()) {
                 using (sourceStream) {
                     sourceStream.CopyTo(memoryStream);
+                    memoryStream.Position = 0;
                     byte[] content = memoryStream.ToArray();
 
                     if (FileType(fileNameWithExtension).Equals("Image") && isWaterMarkEnable) {
@@ -210,7 +211,7 @@ namespace PelvoNia.BloggerDotCore {
         public static string FileType(string FileName) {
             string fileType = string.Empty;
             string extension = Path.GetExtension(FileName);
-            switch (extension) {
+            switch (extension.ToLowerInvariant()) {
                 case ".bmp":
                 case ".flashpix":
                 case ".gif":
@@ -237,7 +238,7 @@ namespace PelvoNia.BloggerDotCore {
                 case ".mp4":
                 case ".ogg":
                 case ".webm":
-                case ".MOV":
+                case ".mov":
                     fileType = "Video";
                     break;
                 case ".docx":

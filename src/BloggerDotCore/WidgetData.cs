@@ -50,6 +50,7 @@ namespace PelvoNia.BloggerDotCore {
             if (item == null)
                 return;
             CacheKey = cacheKey;
+            items = MemoryCache.Get<List<T>>(cacheKey) ?? new List<T>();
             items.Add(item);
             DeleteAndSave();
         }
@@ -61,6 +62,7 @@ namespace PelvoNia.BloggerDotCore {
         public void Remove(T item, string cacheKey) {
             if (item == null) return;
             CacheKey = cacheKey;
+            items = MemoryCache.Get<List<T>>(cacheKey) ?? new List<T>();
             items.Remove(item);
             DeleteAndSave();
         }
@@ -76,6 +78,7 @@ namespace PelvoNia.BloggerDotCore {
             if (item == null)
                 return;
             CacheKey = cacheKey;
+            items = MemoryCache.Get<List<T>>(cacheKey) ?? new List<T>();
             items.Remove(item);
             items.Add(item);
             DeleteAndSave();

@@ -185,6 +185,8 @@ namespace PelvoNia.BloggerDotCore.Service
 
             if (!File.Exists(FileFullName))
             {
+                // What an earlier failed upload left in the temporary folder goes first.
+                DeleteFolder(TemporaryTemplateFolder);
                 //Copying to temporary folder
                 Add(stream, FileName, TemporaryTemplateFolder).Wait();
                 Task.Delay(100);
@@ -196,7 +198,9 @@ namespace PelvoNia.BloggerDotCore.Service
                 {
                     var folderinfo = new System.IO.DirectoryInfo(TemporaryTemplateFolder);
                     var data = folderinfo.GetDirectories().Count();
-                    if (data > 1)
+                    // A zip whose files sit at its root, with no folder named after the template, is
+                    // kept as it is.
+                    if (data > 1 || !Directory.Exists(Path.Combine(TemporaryTemplateFolder, Path.GetFileNameWithoutExtension(FileName))))
                     {
                         File.Move(temporaryFileName, FileFullName, true);
                     }
@@ -617,7 +621,9 @@ namespace PelvoNia.BloggerDotCore.Service
             {
                 using (ZipArchive zip = new ZipArchive(filestream, ZipArchiveMode.Update))
                 {
-                    var filePath = zip.Entries.FirstOrDefault(x => x.Name.Contains(fileName)).FullName;
+                    // The file is named with or without its extension, as GetTheme lists it; a name no
+                    // entry has is written as a new file under that name.
+                    var filePath = zip.Entries.FirstOrDefault(x => x.Name.Equals(fileName) || Path.GetFileNameWithoutExtension(x.Name).Equals(fileName))?.FullName ?? fileName;
                     var entry = zip.GetEntry(filePath);
                     if (entry != null)
                     {

@@ -172,8 +172,10 @@ namespace PelvoNia.BloggerDotCore.Service
 
             work = Documnet.GetWidgetChildren(TagName, widgetName);
             Documnet.AppendContentByTagName(parentTagName, work);
-            // Saves first and then refreshes templates, so the refresh reads the new file.
+            // Saves first and then refreshes templates, so the refresh reads the new file; the
+            // document is reparsed so later reads and saves start from the saved layout.
             SaveToFile(Documnet.HtmlString);
+            Documnet = HtmlDocument.CreateFromHtmlContent(Documnet.HtmlString, true);
             TemplateService.Refresh();
 
             return Task.CompletedTask;
@@ -195,6 +197,7 @@ namespace PelvoNia.BloggerDotCore.Service
                 // edited one across the whole page.
                 var doc = Documnet.HtmlString.Replace(Documnet.GetChildrenAndSelfByTagName(ParentTagName), childnode);
                 SaveToFile(doc);
+                Documnet = HtmlDocument.CreateFromHtmlContent(doc, true);
                 TemplateService.Refresh();
             }
 
