@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using PelvoNia.EntityFramework;
@@ -12,8 +11,7 @@ namespace PelvoNia.Tests
 {
     /// <summary>
     /// Runs against stubs/SqlServer and MariaDB, which tests/run.sh starts; PELVONIA_SQLSERVER is the connection
-    /// string without a database. InsertTableColumn takes the row ID from the clock to the second, so inserts into
-    /// one table are a second apart.
+    /// string without a database.
     /// </summary>
     public class TableStoreTests
     {
@@ -37,20 +35,17 @@ namespace PelvoNia.Tests
             return new DbContext(Connection(database));
         }
 
-        private static void NextSecond() => Thread.Sleep(1100);
-
         [Fact]
         public void RowsAreAddedReadModifiedAndDeleted()
         {
             var db = Fresh("people_rows");
             db.Add("People", "{\"Name\":\"Ann\",\"Age\":\"30\"}").Wait();
-            NextSecond();
             db.Add("People", "{\"Name\":\"Bob\",\"Age\":\"40\"}").Wait();
 
             var all = JArray.Parse(db.Get("People").Result);
             Assert.Equal(new[] { "Ann", "Bob" }, all.Select(x => (string)x["Name"]));
             Assert.Equal(new[] { "30", "40" }, all.Select(x => (string)x["Age"]));
-            Assert.All(all, x => Assert.True((int)x["ID"] > 0));
+            Assert.Equal(new[] { 1, 2 }, all.Select(x => (int)x["ID"]));
             Assert.Equal("Bob", (string)JArray.Parse(db.Get("People", "{\"Name\":\"Bob\",\"Operator1\":\"=\"}").Result).Single()["Name"]);
             Assert.Single(JArray.Parse(db.Get("People", null, 1).Result));
             dynamic ann = db.GetObject("People", "{\"Name\":\"Ann\",\"Operator1\":\"=\"}").Result.Single();
@@ -60,7 +55,11 @@ namespace PelvoNia.Tests
 
             db.Modify("People", "{\"Name\":\"Ann\",\"Operator1\":\"=\",\"Age\":\"31\"}").Wait();
             Assert.Equal("31", (string)JArray.Parse(db.Get("People", "{\"Name\":\"Ann\",\"Operator1\":\"=\"}").Result).Single()["Age"]);
-            db.Delete("People", "{\"Name\":\"Bob\",\"Operator1\":\"=\"}").Wait();
+            db.Modify("People", "{\"ID\":2,\"Name\":\"Bo\",\"Operator1\":\"=\"}").Wait();
+            Assert.Equal("40", (string)JArray.Parse(db.Get("People", "{\"Name\":\"Bo\",\"Operator1\":\"=\",\"Condition\":\"and\",\"Operator2\":\"=\"}").Result).Single()["Age"]);
+            db.Modify("People", "{\"Name\":\"Bo\",\"Operator1\":\"=\",\"ID\":2,\"Age\":\"41\"}").Wait();
+            Assert.Equal("41", (string)JArray.Parse(db.Get("People", "{\"Name\":\"Bo\",\"Operator1\":\"=\"}").Result).Single()["Age"]);
+            db.Delete("People", "{\"Name\":\"Bo\",\"Operator1\":\"=\"}").Wait();
             Assert.Equal("Ann", (string)JArray.Parse(db.Get("People").Result).Single()["Name"]);
 
             db.Add("Books", "{\"Title\":\"Gravity's Rainbow & Café\",\"Pages\":776}").Wait();
@@ -107,7 +106,6 @@ namespace PelvoNia.Tests
 
             db.AddUnique("People", "{\"UQ_Name\":\"\"}").Wait();
             Assert.Equal("Name", Keys("UQ_People"));
-            NextSecond();
             var duplicate = Assert.Throws<AggregateException>(() => db.Add("People", "{\"Name\":\"Ann\",\"Age\":\"31\"}").Wait());
             Assert.Contains("Duplicate entry", Assert.IsType<SqlException>(duplicate.InnerException).Message);
             db.ModifyUnique("People", "{\"UQ_Age\":\"\"}").Wait();
@@ -127,9 +125,12 @@ namespace PelvoNia.Tests
             db.Add("Dept", "{\"Title\":\"Sales\",\"Floor\":3}").Wait();
             dynamic dept = db.GetObject("Dept").Result.Single();
             db.Add("Emp", $"{{\"Name\":\"Cid\",\"ForeignTable\":\"Dept\",\"ForeignKeyID\":\"{dept.ID}\"}}").Wait();
-            NextSecond();
             db.Add("Emp", $"{{\"Name\":\"Dee\",\"ForeignTable\":\"Dept\",\"ForeignKeyID\":\"{dept.ID}\"}}").Wait();
 
+            db.Add("Dept", "{\"Title\":\"Support\",\"Floor\":1}").Wait();
+            db.Modify("Emp", "{\"Name\":\"Dee\",\"Operator1\":\"=\",\"ForeignTable\":\"Dept\",\"ForeignKeyID\":\"2\"}").Wait();
+            Assert.Equal("Support", ((dynamic)new DbContext(Connection("people_foreign").Replace("MultipleActiveResultSets=True", "MultipleActiveResultSets=False")).GetObject("Emp", "{\"Name\":\"Dee\",\"Operator1\":\"=\"}").Result.Single()).Dept.Title);
+            db.Modify("Emp", "{\"Name\":\"Dee\",\"Operator1\":\"=\",\"ForeignTable\":\"Dept\",\"ForeignKeyID\":\"1\"}").Wait();
             var employees = JArray.Parse(db.Get("Emp").Result);
             Assert.Equal(new[] { "Cid", "Dee" }, employees.Select(x => (string)x["Name"]));
             Assert.All(employees, x => Assert.Equal(("Sales", 3), ((string)x["Dept"]["Title"], (int)x["Dept"]["Floor"])));
@@ -159,7 +160,6 @@ namespace PelvoNia.Tests
         {
             var db = Fresh("people_text");
             db.ExecuteQuery("add Name=@1, Age=@2 into People", new object[] { "Ann", "30" }).Wait();
-            NextSecond();
             db.ExecuteQuery("add Name=@1, Age=@2 into People", new object[] { "Bob", "40" }).Wait();
             db.ExecuteQuery("modify Age=@1 from People where Name=@2", new object[] { "31", "Ann" }).Wait();
 
@@ -188,6 +188,10 @@ namespace PelvoNia.Tests
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"=\",\"Age\":\"31\"}", Json("modify Age=@1 from People where Name=@2", "31", "Ann"));
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"=\",\"Condition\":\"and\",\"Operator2\":\">\",\"Age\":\"20\"}", Json("delete from People where Name=@1 and Age>@2", "Ann", "20"));
             Assert.Equal("{\"Title\":\"Heat\",\"Operator1\":\"=\"}", Json("delete from Films where Title=@1", "Heat"));
+            Assert.Equal("{\"Title\":\"Heat\",\"Operator1\":\"=\"}", Json("delete from Films where Title = @1", "Heat"));
+            Assert.Equal("{\"Shop_Brand\":\"Acme\",\"Operator1\":\"=\",\"Condition\":\"and\",\"Operator2\":\"<\",\"Order_Count\":\"5\"}", Json("delete from Shops where Shop_Brand=@1 and Order_Count<@2", "Acme", "5"));
+            Assert.Equal("{\"\":\"\",\"Operator1\":\"\"}", Json("delete from Films"));
+            Assert.Equal("{\"Name\":\"Cid\",\"ForeignTable\":\"Dept\",\"IDForeignKey\":\"1\",\"FloorForeignKey\":\"3\"}", Json("add Name=@1 into Emp join Dept where ID=@2 and Floor=@3", "Cid", "1", "3"));
             Assert.Equal("{\"Name\":\"Ann\",\"Operator1\":\"!=\"}", Json("select 2 from People where Name!=@1", "Ann"));
             Assert.Equal("", Json("select all from People"));
             Assert.Equal("{\"City\":\"\"}", Json("add column(City) into People"));
@@ -211,9 +215,12 @@ namespace PelvoNia.Tests
             dynamic person = new ClassBuilder("Person").CreateObjectWithPropertyValue(sets);
             Assert.Equal(("Ann", 30, true), (person.Name, person.Age, person.Ok));
             var builder = new ClassBuilder("Person");
-            var other = builder.CreateObjectWithPropertyValue(DataSet.GetDataSets("{\"FirstName\":\"A\"}"));
-            builder.SetPropertyValueByName(other, "first", "B");
-            Assert.Equal("B", ((dynamic)other).FirstName);
+            var named = builder.CreateObjectWithPropertyValue(DataSet.GetDataSets("{\"FirstName\":\"A\",\"Name\":\"N\",\"Age\":3}"));
+            builder.SetPropertyValueByName(named, "name", "B");
+            builder.SetProperty(named, new DataSet { Name = "Age", Value = 4 });
+            Assert.Equal(("A", "B", 4), (((dynamic)named).FirstName, ((dynamic)named).Name, ((dynamic)named).Age));
+            var listed = DataSet.GetDataSets("{\"Tags\":[\"a\",\"b\"],\"Price\":1234.56789}");
+            Assert.Equal(("[\"a\",\"b\"]", 1234.56789), ((string)listed[0].Value, (double)listed[1].Value));
         }
     }
 }

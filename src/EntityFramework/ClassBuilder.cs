@@ -35,7 +35,10 @@ namespace PelvoNia.EntityFramework
             PropertyInfo[] properties = objectType.GetProperties();
             foreach (PropertyInfo property in properties)
             {
-                property.SetValue(objectClass, dataSet.Value);
+                if (property.Name.Equals(dataSet.Name))
+                {
+                    property.SetValue(objectClass, dataSet.Value);
+                }
             }
         }
         public void SetPropertyValueByName(object objectClass, string PropertyName, object PropertyValue)
@@ -44,7 +47,7 @@ namespace PelvoNia.EntityFramework
             PropertyInfo[] properties = objectType.GetProperties();
             foreach (PropertyInfo property in properties)
             {
-                if (property.Name.Equals(PropertyName, StringComparison.OrdinalIgnoreCase) || property.Name.Contains(PropertyName,StringComparison.OrdinalIgnoreCase))
+                if (property.Name.Equals(PropertyName, StringComparison.OrdinalIgnoreCase))
                 {
                     property.SetValue(objectClass, PropertyValue);
                 }

@@ -17,7 +17,7 @@ namespace PelvoNia.EntityFramework
             JTokenType.String => typeof(string),
             JTokenType.Boolean => typeof(bool),
             JTokenType.Integer => typeof(int),
-            JTokenType.Float => typeof(float),
+            JTokenType.Float => typeof(double),
             JTokenType.Date => typeof(DateTime),
             JTokenType.Null => typeof(object),
             _ => typeof(string)
@@ -32,7 +32,8 @@ namespace PelvoNia.EntityFramework
                 // A whole number too big for int is kept as long.
                 var json_dataType = property.Value.Type == JTokenType.Integer && (long)property.Value is > int.MaxValue or < int.MinValue ? typeof(long) : GetType(property.Value.Type);
                 firstname.Name = property.Name;
-                firstname.Value = property.Value.ToObject(json_dataType);
+                // An array is kept as its JSON text.
+                firstname.Value = property.Value.Type == JTokenType.Array ? property.Value.ToString(Formatting.None) : property.Value.ToObject(json_dataType);
                 firstname.Type = json_dataType;
                 data.Add(firstname);
             }

@@ -200,8 +200,13 @@ namespace PelvoNia.EntityFramework
         {
 
             SqlCommand command = new SqlCommand();           
+            // A connection of its own, so this runs beside the caller's open reader without
+            // multiple active result sets.
+            connection = (SqlConnection)((ICloneable)connection).Clone();
+            using (connection)
             using (command)
             {
+                connection.Open();
                 // The restriction array is catalog, owner, table and constraint, so only the
                 // foreign keys of tableName are returned.
                 DataTable schemaTable = connection.GetSchema("ForeignKeys", new string[] { null, null, tableName, null });
@@ -237,9 +242,6 @@ namespace PelvoNia.EntityFramework
                     command.CommandText = "SELECT * FROM " + QuoteIdentifier(foreignTable) + " WHERE " + QuoteIdentifier(foreignColoumn) + " = @ds_foreignValue";
                     command.Parameters.AddWithValue("@ds_foreignValue", foreignColumnValue);
 
-                    // A second reader is opened on the same connection while the caller's reader
-                    // is still open, which only works when the connection string allows multiple
-                    // active result sets.
                     SqlDataReader readerForeign = command.ExecuteReader();
                     var security = new DbOperation().SecurityUtilities;
                     using (readerForeign)
@@ -757,11 +759,10 @@ namespace PelvoNia.EntityFramework
                 if (count >= 1)
                 {
                     PropertyInfo firstProperty = properties[0];
-                    // A name cannot equal all three words at once, so this test is always true and
-                    // the first property is always used.
+                    // The first property is filtered unless it is one of the three helper words.
                     if (!(firstProperty.Name.Equals("Operator1", StringComparison.OrdinalIgnoreCase)
-                        && firstProperty.Name.Equals("Condition", StringComparison.OrdinalIgnoreCase)
-                        && firstProperty.Name.Equals("Operator2", StringComparison.OrdinalIgnoreCase)))
+                        || firstProperty.Name.Equals("Condition", StringComparison.OrdinalIgnoreCase)
+                        || firstProperty.Name.Equals("Operator2", StringComparison.OrdinalIgnoreCase)))
                     {
                         if (query.Equals("contains", StringComparison.OrdinalIgnoreCase))
                         {
@@ -787,8 +788,8 @@ namespace PelvoNia.EntityFramework
                     if (!string.IsNullOrEmpty(query))
                     {
                         if (!(lastProperty.Name.Equals("Operator1", StringComparison.OrdinalIgnoreCase)
-                        && lastProperty.Name.Equals("Condition", StringComparison.OrdinalIgnoreCase)
-                        && lastProperty.Name.Equals("Operator2", StringComparison.OrdinalIgnoreCase)))
+                        || lastProperty.Name.Equals("Condition", StringComparison.OrdinalIgnoreCase)
+                        || lastProperty.Name.Equals("Operator2", StringComparison.OrdinalIgnoreCase)))
                         {
                             if (!(query.Equals("contains", StringComparison.OrdinalIgnoreCase)))
                             {

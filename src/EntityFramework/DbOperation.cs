@@ -77,14 +77,11 @@ namespace PelvoNia.EntityFramework
             sb.AppendLine("ID" + " ,");
             sb.AppendLine(InsertPropertName(Value));
             sb.AppendLine(")");
-            sb.AppendLine("VALUES (");
-            // The ID value is the local time written as MMddHmmss and inserted as a bare number.
-            // For example, 3 March at 14:05:09 gives 0303140509, read by SQL Server as 303140509.
-            // Before 10:00 the hour takes a single digit, so 09:05:09 on the same day gives
-            // 030390509.
-            sb.AppendLine(DateTime.Now.ToString("MMddHmmss") + ",");
+            sb.AppendLine("SELECT");
+            // The ID value is one more than the highest ID in the table, 1 for an empty table.
+            sb.AppendLine("COALESCE(MAX(ID), 0) + 1,");
             sb.AppendLine(InsertPropertName(Value, "@ds_"));
-            sb.AppendLine(");");
+            sb.AppendLine("FROM " + tableName + ";");
             return sb.ToString();
         }
 
@@ -405,10 +402,9 @@ namespace PelvoNia.EntityFramework
                 if (propertyInfos[i].Name.Contains("ForeignKey", StringComparison.OrdinalIgnoreCase))
                 {
                     string foreignTableName = GetPropertyValueByName("ForeignTable", value).ToString().RemoveCharacter().RemoveSymbol();
-                    // A ForeignKey property keeps its own name as the column but is bound to
-                    // @ds_<ForeignTable>ID. This matches the parameter name that InsertPropertName
-                    // produces.
-                    sb.Append(propertyInfos[i].Name + "=@ds_" + foreignTableName + "ID" + ",");
+                    // A ForeignKey property sets the <ForeignTable>ID column and is bound to
+                    // @ds_<ForeignTable>ID, as InsertPropertName names both.
+                    sb.Append(foreignTableName + "ID" + "=@ds_" + foreignTableName + "ID" + ",");
                     continue;
                 }
                 sb.Append(propertyInfos[i].Name + "=@ds_" + propertyInfos[i].Name + ",");
@@ -425,9 +421,9 @@ namespace PelvoNia.EntityFramework
         {
             Type type = value.GetType();
             StringBuilder sb = new StringBuilder();
-            // Only a property named exactly "ID", with that case, is dropped. Its removal shifts
-            // index 0 onto the next property, and that property becomes the skipped key.
-            PropertyInfo[] propertyInfos = type.GetProperties().Where(x => x.Name != "ID").ToArray();
+            // A property named exactly "ID", with that case, is dropped unless it is the first
+            // property, which SetSqlProperty skips as the WHERE key.
+            PropertyInfo[] propertyInfos = type.GetProperties().Where((x, i) => i == 0 || x.Name != "ID").ToArray();
             var conditionProperty = propertyInfos.FirstOrDefault(x => x.Name.Equals("Condition", StringComparison.OrdinalIgnoreCase));
             if (conditionProperty == null)
             {

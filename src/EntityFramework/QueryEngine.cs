@@ -101,6 +101,11 @@ namespace PelvoNia.EntityFramework
             // table name, so keywords must not appear earlier than intended.
             var index1 = query.IndexOf(firstKeyword,StringComparison.OrdinalIgnoreCase);
             string str = string.Empty;
+            // A query without the keyword has no text after it.
+            if (index1 == -1)
+            {
+                return str;
+            }
             if (lastKeyword != null)
             {
                 var count2 = lastKeyword.Trim().Length;
@@ -124,6 +129,10 @@ namespace PelvoNia.EntityFramework
             var count1 = firstKeyword.Trim().Length;
             var index1 = query.IndexOf(firstKeyword, StringComparison.OrdinalIgnoreCase);
             string str = string.Empty;
+            if (index1 == -1)
+            {
+                return str;
+            }
             if (lastKeyword != null)
             {
                 var count2 = lastKeyword.Trim().Length;
@@ -279,8 +288,8 @@ namespace PelvoNia.EntityFramework
                 else
                 {
                     // '!' is punctuation, so it cannot be collected as a symbol; it is written out
-                    // as "!=" and the scan stops there.
-                    if (Char.IsPunctuation(ch))
+                    // as "!=" and the scan stops there. '_' and '-' belong to column names.
+                    if (Char.IsPunctuation(ch) && ch != '_' && ch != '-')
                     {
                         if(ch == '!')
                         {
@@ -304,7 +313,7 @@ namespace PelvoNia.EntityFramework
             var condition = GetCondition(query);
             if (!String.IsNullOrEmpty(condition))
             {
-                 var parameterSplit = parameter.Split(condition,StringSplitOptions.RemoveEmptyEntries);
+                 var parameterSplit = parameter.Split(" " + condition + " ",StringSplitOptions.RemoveEmptyEntries);
                  // Only runs when the where text splits into exactly two parts around the joining
                  // word.
                  if(parameterSplit.Length > 1 && parameterSplit.Length <= 2)
@@ -320,7 +329,7 @@ namespace PelvoNia.EntityFramework
                         }
                         else
                         {
-                            if (Char.IsPunctuation(ch))
+                            if (Char.IsPunctuation(ch) && ch != '_' && ch != '-')
                             {
                                 if (ch == '!')
                                 {
@@ -338,13 +347,13 @@ namespace PelvoNia.EntityFramework
         private string GetCondition(string query)
         {
             string parameter = ExtractString(query, "where");
-            // The joining word is found only when it is surrounded by spaces; "a=@1 and b=@2"
-            // gives three tokens, but "a = @1" gives three as well and yields "=".
+            // The joining word is the first all-letter word after the first token, surrounded by
+            // spaces: "a=@1 and b=@2" and "a = @1 and b = @2" give "and", "a = @1" gives none.
             var parameterArray = parameter.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string condition = string.Empty;
             if (parameterArray.Length > 2)
             {
-                condition = parameterArray[1];
+                condition = parameterArray.Skip(1).FirstOrDefault(x => x.All(char.IsLetter)) ?? string.Empty;
             }
             return condition;
         }
@@ -385,7 +394,7 @@ namespace PelvoNia.EntityFramework
                 {
                     // Splitting on the joining word gives one piece per condition, e.g. "a=@1 and
                     // b=@2" gives "a=@1 " and " b=@2".
-                    var parameterArray = parameter.Split(condition, StringSplitOptions.RemoveEmptyEntries);
+                    var parameterArray = parameter.Split(" " + condition + " ", StringSplitOptions.RemoveEmptyEntries);
                     foreach (var par in parameterArray)
                     {
                         var values = CheckAndSplit(par);
@@ -464,14 +473,13 @@ namespace PelvoNia.EntityFramework
                 var foreignTable = GetTableName(query, "join");
                 stringBuilder.Append(",");
                 stringBuilder.Append("\"ForeignTable\""+":\"" + JsonText(foreignTable) + "\"");
-                stringBuilder.Append(",");
                 count = 0;
                 foreach (string column in condition_col_val_dictionary.Keys)
                 {
                     // At most the first two condition columns are written.
                     if (count <= 1)
                     {
-                        stringBuilder.Append("\"" + JsonText(column) + "ForeignKey\"" + ":\"" + JsonText(condition_col_val_dictionary[column]) + "\"");
+                        stringBuilder.Append(",\"" + JsonText(column) + "ForeignKey\"" + ":\"" + JsonText(condition_col_val_dictionary[column]) + "\"");
                     }
                     count++;
                 }
